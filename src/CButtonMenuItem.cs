@@ -30,6 +30,9 @@ namespace Cavemen
 			MouseMove	= 0x4,
 			Keys		= 0x8,
 			All			= 0xF,
+			Disabled	= None,
+			MouseDownMove	= MouseDown | MouseMove,
+			Mouse		= MouseDown | MouseUp | MouseMove,
 		}
 
 		/// <summary>
@@ -41,6 +44,7 @@ namespace Cavemen
 			MouseDown	= 0x1,
 			MouseUp		= 0x2,
 			Mouse		= 0x3,
+			MouseDownMove	= MouseDown,
 			Keys		= 0x4,
 			All			= 0x7,
 		}

@@ -275,6 +275,34 @@ namespace Cavemen
 			}
 		}
 
+		/// <summary>
+		/// Removes every map, object, caveman, cave and projectile, unhooking the maps' Modified
+		/// handlers, and marks both caches dirty over the whole area.
+		/// </summary>
+		public void ClearAll ()
+		{
+			for (int i = 0; i < groundSurfaces.Count; i++) {
+				((OffsetBitSurface)groundSurfaces[i]).BitSurface.Modified -= new BitSurface.ModifiedHandler(OnGroundSurfaceModified);
+			}
+			for (int i = 0; i < waterSurfaces.Count; i++) {
+				((OffsetBitSurface)waterSurfaces[i]).BitSurface.Modified -= new BitSurface.ModifiedHandler(OnWaterSurfaceModified);
+			}
+			groundSurfaces.Clear();
+			waterSurfaces.Clear();
+			targetInteractiveObjects.Clear();
+			pushableInteractiveObjects.Clear();
+			lethalInteractiveObjects.Clear();
+			pickupInteractiveObjects.Clear();
+			cavemen.Clear();
+			caves.Clear();
+			projectiles.Clear();
+			obstacleCavemenCache.Clear();
+			groundSurfaceCacheDirtyClip = new Rectangle(0, 0, size.Width, size.Height);
+			groundSurfaceCacheDirty = true;
+			waterSurfaceCacheDirtyClip = new Rectangle(0, 0, size.Width, size.Height);
+			waterSurfaceCacheDirty = true;
+		}
+
 		public void Dispose ()
 		{
 			ClearAll();

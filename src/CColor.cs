@@ -19,7 +19,7 @@ namespace Cavemen {
       this.B = B;
     }
 
-    static public explicit operator CColor(Color color) {
+    static public implicit operator CColor(Color color) {
       return new CColor((int)color.R, (int)color.G, (int)color.B);
     }
 
@@ -27,7 +27,7 @@ namespace Cavemen {
     /// Components outside 0..255 make Color.FromArgb throw ArgumentException; the result is fully
     /// opaque.
     /// </summary>
-    static public explicit operator Color(CColor instance) {
+    static public implicit operator Color(CColor instance) {
       return Color.FromArgb(instance.R, instance.G, instance.B);
     }
   }

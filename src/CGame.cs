@@ -9,7 +9,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.IO;
 
-using Cavemen.Resource;
 using Cavemen.Engine;
 #endregion
 
@@ -708,9 +707,9 @@ namespace Cavemen
 				resourceManager.DataArchiveFile =
 					Kernel.GetFullPath(MENU_PAK_FILE);
 
-				// Load all of the Cavemen config menu sets that always exist.
+				// Load the main menu, which always exists.
 				menuSystem.GlobalMenuRegistry.LoadMenus(
-					CavemenMenuRegistry.MenuType.ConfigMenu);
+					CavemenMenuRegistry.MenuType.MainMenu);
 
 				// Load all of the non-important menus in the game itself.
 				menuSystem.GlobalMenuRegistry.LoadMenus(

@@ -309,7 +309,7 @@ namespace Cavemen {
                     levelDetails.LevelAreaNumber == campaign.Areas.Length && 
                     levelDetails.LevelNumber == campaign.Areas[0].Levels.Length) {
                         CGame.Instance.SoundSystem.MenuSounds.Play(
-                            CMenuSounds.MenuSound.CustomCampaignUnlocked, true);
+                            (int)PredefinedMenuSounds.Sounds.CampaignComplete, true);
                 }
                 // The hourglass is drawn before the slides load, because loading them can take
                 // noticeable time.
@@ -354,16 +354,16 @@ namespace Cavemen {
                         levelDetails.LevelNumber == campaign.Areas[0].Levels.Length &&
                         levelConfig.Outro == null) {
                             CGame.Instance.SoundSystem.MenuSounds.Play(
-                                CMenuSounds.MenuSound.CustomCampaignUnlocked, true);
+                                (int)PredefinedMenuSounds.Sounds.CampaignComplete, true);
                     } else {
                         CGame.Instance.SoundSystem.MenuSounds.Play(
-                            CMenuSounds.MenuSound.LevelCompleted, true);
+                            (int)PredefinedMenuSounds.Sounds.LevelSuccess, true);
                     }
                 } else {
                     Background = menuConfig.cBackgroundFailure;
                     menuConfig.cSurvived.TextColor = System.Drawing.Color.Red;
                     CGame.Instance.SoundSystem.MenuSounds.Play(
-                        CMenuSounds.MenuSound.LevelFailed, true);
+                        (int)PredefinedMenuSounds.Sounds.LevelFailure, true);
                 }
 
                 // In test-level mode only replay is possible: next level stays visible but

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Cavemen.Engine;
-using Cavemen.Resource;
-using KeymesterNETLib;
 
 namespace Cavemen
 {

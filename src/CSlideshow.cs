@@ -14,8 +14,8 @@ namespace Cavemen
         private CSlide[] slides = null;
         private int curSlide = 0;
         private float curSlideTime = 0f;
-        private CImageMenuItem slideForeground = new CImageMenuItem(null);
-        private CImageMenuItem slideBackground = new CImageMenuItem(null);
+        private CImageMenuItem slideForeground = new CImageMenuItem((Cavemen.Engine.CBitmap)null);
+        private CImageMenuItem slideBackground = new CImageMenuItem((Cavemen.Engine.CBitmap)null);
         private bool firstFrame = false;
         private State currentState = State.None;
         private CSlide.SlideTransitionMode transitionMode = CSlide.SlideTransitionMode.None;

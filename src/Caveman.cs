@@ -4274,7 +4274,7 @@ namespace Cavemen
 			}
 
 			// Hit a wall or something
-			if (surfaceType == CollisionSurfaceType.ObstacleLevel)
+			if (surfaceType == CollisionSurfaceType.Ground)
 			{
 				// Chec to see if the caveman is a tunneler
 				if (thisCaveman.HasAbility(Ability.Tunneler))

@@ -260,10 +260,10 @@ namespace Cavemen
 		internal AnimationResource cExplosionAnimation = null;
 
 		/// <summary>
-		/// Sized once from NumAbilities, so every AbilityIcons list must cover at least that many
+		/// Sized once from AbilityCount, so every AbilityIcons list must cover at least that many
 		/// slots.
 		/// </summary>
-		internal CBitmap[] cAbilityIcons = new CBitmap[(int)Caveman.Ability.NumAbilities];
+		internal CBitmap[] cAbilityIcons = new CBitmap[(int)Caveman.Ability.AbilityCount];
 
 		// Clearing Data
 		internal System.Drawing.Color cDirtTransparencyColor = System.Drawing.Color.White;
@@ -461,7 +461,7 @@ namespace Cavemen
 			}
 
 			// Caveman Icons
-			for (int i = 0; i < (int)Caveman.Ability.NumAbilities; i++)
+			for (int i = 0; i < (int)Caveman.Ability.AbilityCount; i++)
 			{
 				// Null and empty names both mean no icon for that ability.
 				if(AbilityIcons[i] != null && AbilityIcons[i] != "")
@@ -878,7 +878,7 @@ namespace Cavemen
 			}
 
 			// Caveman Icons
-			for (int i = 0; i < (int)Caveman.Ability.NumAbilities; i++)
+			for (int i = 0; i < (int)Caveman.Ability.AbilityCount; i++)
 			{
 				// The icon slot must be empty and the name non-empty. Icons cached for an earlier
 				// level stay as they are.
@@ -1296,7 +1296,7 @@ namespace Cavemen
 			}
 			
 			// Caveman Icons
-			for (int i = 0; i < (int)Caveman.Ability.NumAbilities; i++)
+			for (int i = 0; i < (int)Caveman.Ability.AbilityCount; i++)
 			{
 				if(cAbilityIcons[i] != null)
 				{

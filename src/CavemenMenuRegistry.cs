@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 
 using Cavemen.Engine;
-using KeymesterNETLib;
-using Cavemen.Resource;
 
 
 namespace Cavemen

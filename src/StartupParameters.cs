@@ -45,8 +45,8 @@ namespace Cavemen {
     }
 
     /// <summary>
-    /// Expects the settings as direct children of the document node; GetElement does not search
-    /// below the root.
+    /// Expects the settings as direct children of the root element; GetElement does not search
+    /// below them.
     /// </summary>
     public void DecodeConfigFile(Stream stream) {
       XmlDocument doc   = new XmlDocument();
@@ -55,18 +55,18 @@ namespace Cavemen {
       doc.Load(stream);
       XmlElement elem;
       
-      elem              = GetElement(doc, "Fullscreen");
+      elem              = GetElement(doc.DocumentElement, "Fullscreen");
       // GetElement returns null when the element is absent, and InnerText then throws
       // NullReferenceException.
       Fullscreen        = DecodeBool(elem.InnerText);
 
-      elem              = GetElement(doc, "Border");
+      elem              = GetElement(doc.DocumentElement, "Border");
       Border            = DecodeBool(elem.InnerText);
 
-      elem              = GetElement(doc, "ScreenSize");
+      elem              = GetElement(doc.DocumentElement, "ScreenSize");
       ScreenSize        = DecodeSize(elem.InnerText);
 
-      elem              = GetElement(doc, "GameCameraScrollSpeed");
+      elem              = GetElement(doc.DocumentElement, "GameCameraScrollSpeed");
       GameCameraScrollSpeed = DecodeSingle(elem.InnerText);
     }
 

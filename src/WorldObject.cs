@@ -53,6 +53,22 @@ namespace Cavemen
 		protected Point origPosition;
 		protected Size origSize;
 
+		protected WorldObject(WorldObjectConfig config) : this()
+		{
+			size = new Size(config.Width, config.Height);
+		}
+
+		protected WorldObject()
+		{
+			imageLayer = new ImageLayer();
+			animation = new AnimationInstance();
+			animationEvents = new ArrayList();
+			dAnimationEventHandler = new AnimationEventHandler(OnAnimationEvent);
+			infoSprite = new Sprite();
+			infoSprite.Visible = false;
+			useAutoTransparency = true;
+		}
+
 		// This is the world-space position a WorldObject is at. To change this for curious things or for Views, adjust ImageOffset accordingly.
 		public virtual Point Position
 		{

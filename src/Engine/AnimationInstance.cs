@@ -2,26 +2,6 @@ using System;
 
 namespace Cavemen.Engine
 {
-	public delegate void AnimationEventHandler(int eventID);
-
-
-	/// <summary>
-	/// The values are tested with ==, never as bit masks, so they act as plain choices.
-	/// </summary>
-	[Flags]
-	public enum AnimationMode
-	{
-		Once = 0,
-		Loop = 1
-	}
-
-	[Flags]
-	public enum AnimationDirection
-	{
-		Forward = 0,
-		Backward = 1
-	}
-
 	/// <summary>
 	/// This class allows you to transform an AnimationResource into a series of frames.
 	/// </summary>

@@ -914,6 +914,23 @@ namespace Cavemen.Engine
 			}
 		}
 
+		/// <summary>
+		/// Creates a bit surface of the given size with every bit clear
+		/// </summary>
+		public BitSurface( Size size )
+			: this( new byte[(int) Math.Ceiling( (float) (size.Width * size.Height) / 8.0f )], size )
+		{
+		}
+
+		/// <summary>
+		/// Creates a bit surface over the given bit array, which is used as it is, not copied
+		/// </summary>
+		public BitSurface( byte[] bitArray, Size size )
+		{
+			this.bitArray = bitArray;
+			this.size = size;
+		}
+
 		private Size size;
 		/// <summary>
 		/// Gets the size of the bit surface

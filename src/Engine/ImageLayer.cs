@@ -11,6 +11,17 @@ namespace Cavemen.Engine
 		protected bool tiled;
 
 
+		public ImageLayer()
+		{
+			visible = true;
+		}
+
+		public ImageLayer(CBitmap image)
+		{
+			visible = true;
+			this.image = image;
+		}
+
 		public bool Visible 
 		{
 			get 

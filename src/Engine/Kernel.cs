@@ -49,7 +49,7 @@ namespace Cavemen.Engine {
       int i = codeBase.IndexOf("file:///");
       if(codeBase.Length > 8  && i != -1) {
         // If CodeBase, then use file location
-        codeBase = codeBase.Substring(i + 8);
+        codeBase = new Uri(codeBase).LocalPath;
       }
 
       return Path.GetDirectoryName(codeBase);
