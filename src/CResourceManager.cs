@@ -260,7 +260,7 @@ namespace Cavemen
 		{
 		// The level cache is checked, then the menu cache, before loading an uncached copy. A
 		// bitmap loaded here is not added to either cache.
-		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Images).ToLower();
+		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Images);
 		CBitmap bitmap = (CBitmap)levelResources.FindResource(fullpath);
 		if (bitmap == null)
 		{
@@ -275,13 +275,13 @@ namespace Cavemen
 		
 		public CBitmap GetBitmapUnmanaged(string filename)
 		{
-		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Images).ToLower();
+		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Images);
 		return GetBitmapUnmanagedFull(fullpath);
 		}
 
 		public SoundResource GetSoundUnmanaged(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Sounds).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Sounds);
 			SoundResource soundResource = null;
 			
 			// With false, loading a sound does not move DataArchiveFile, so no save and restore is
@@ -310,7 +310,7 @@ namespace Cavemen
 
 		public PredefinedSoundSetConfig GetPredefinedSoundSetConfigUnmanaged(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Sounds).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Sounds);
 
 			PredefinedSoundSetConfig predefinedSoundSetConfig = null;
 
@@ -323,7 +323,7 @@ namespace Cavemen
 		
 		public CSlide[] GetSlideArray(string filename, LoadingProgressIndicator loadingProgress)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus);
 
 			// The deserialized resource is cached relative to the folder it came from. The
 			// caller's archive and directory are saved here and restored once caching has
@@ -350,7 +350,7 @@ namespace Cavemen
 		// upon the current caching settings in the CResourceManager.
 		public CLevelConfig GetLevelConfigUnmanagedChecked(string filename)
 		{
-		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Levels).ToLower();
+		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Levels);
 
 		CLevelConfig levelConfig = (CLevelConfig)levelResources.FindResource(fullpath);
 
@@ -371,7 +371,7 @@ namespace Cavemen
 
 		public CCampaignConfig GetCampaignConfigUnmanaged(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Campaigns).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Campaigns);
 
 			CCampaignConfig campaignConfig = null;
 			string currentArchiveFile = this.DataArchiveFile;
@@ -389,7 +389,7 @@ namespace Cavemen
 		
 		public CavemanGameVersion GetVersion(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Root).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Root);
 
 			CavemanGameVersion gameVersion = null;
 
@@ -402,7 +402,7 @@ namespace Cavemen
 
 		public CLevelConfig GetLevelConfigIntelligent(string filename, CLevelConfig cache, LoadingProgressIndicator loadingProgress)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Levels).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Levels);
 
 			CLevelConfig levelConfig = (CLevelConfig)levelResources.FindResource(fullpath);
 
@@ -428,7 +428,7 @@ namespace Cavemen
 		
 		public CavemanConfig GetCavemanConfigIntelligent(string filename, CLevelConfig level, LoadingProgressIndicator loadingProgress)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCavemen).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCavemen);
 
 			CavemanConfig cavemanConfig = (CavemanConfig)levelResources.FindResource(fullpath);
 
@@ -451,7 +451,7 @@ namespace Cavemen
 
 		public CaveConfig GetCaveConfig(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCaves).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCaves);
 
 			CaveConfig caveConfig = (CaveConfig)levelResources.FindResource(fullpath);
 			if (caveConfig == null)
@@ -473,7 +473,7 @@ namespace Cavemen
 
 		public InteractiveObjectConfig GetInteractiveObjectConfig(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsInteractive).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsInteractive);
 
 			InteractiveObjectConfig interactiveObjectConfig = (InteractiveObjectConfig)levelResources.FindResource(fullpath);
 			if (interactiveObjectConfig == null)
@@ -494,7 +494,7 @@ namespace Cavemen
 
 		public ProjectileConfig GetProjectileConfig(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsProjectile).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsProjectile);
 
 			ProjectileConfig projectileConfig = (ProjectileConfig)levelResources.FindResource(fullpath);
 			if (projectileConfig == null)
@@ -516,7 +516,7 @@ namespace Cavemen
 
 		public BitSurface GetCollisionBitSurface(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.CollisionData).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.CollisionData);
 			BitSurface collisionInfo = (BitSurface)levelResources.FindResource(fullpath);
 			
 			if (collisionInfo == null)
@@ -546,7 +546,7 @@ namespace Cavemen
 		}
 		public AnimationResource GetAnimationResource(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations);
 			
 			AnimationResource animationResource = (AnimationResource)levelResources.FindResource(fullpath);
 			if (animationResource == null)
@@ -616,7 +616,7 @@ namespace Cavemen
 
 		// if we only have a prefixFilename, then we don't have a palette
 		// entry extents to worry about
-		string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images).ToLower();
+		string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images);
 		string fullpath = fullpathNotExtent;
 		if (decode)
 		{
@@ -654,7 +654,7 @@ namespace Cavemen
 
 		public void AddUniqueAnimationResource(string filename, AnimationResource animationResource)
 		{
-		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations).ToLower();
+		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations);
 			
 		object resource = levelResources.FindResource(fullpath);
 		if (resource == null)
@@ -678,7 +678,7 @@ namespace Cavemen
 
 			// if we only have a prefixFilename, then we don't have a palette
 			// entry extents to worry about
-			string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images).ToLower();
+			string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images);
 			string fullpath = fullpathNotExtent;
 			if (decode)
 			{
@@ -708,7 +708,7 @@ namespace Cavemen
 
 		public void AddUniqueCollisionBitSurface(string filename, BitSurface resource)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.CollisionData).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.CollisionData);
 			
 			object collisionInfo = levelResources.FindResource(fullpath);
 			if (collisionInfo == null)
@@ -723,7 +723,7 @@ namespace Cavemen
 
 		public void AddUniqueCavemanConfigIntelligent(string filename, CLevelConfig level, CavemanConfig resource, LoadingProgressIndicator loadingProgress)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCavemen).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsCavemen);
 		
 			object cavemanConfig = levelResources.FindResource(fullpath);
 			if (cavemanConfig == null)
@@ -748,7 +748,7 @@ namespace Cavemen
 		
 		public void AddUniqueProjectileConfig(string filename, ProjectileConfig resource)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsProjectile).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.ObjectsProjectile);
 		
 			object projectileConfig = levelResources.FindResource(fullpath);
 			if (projectileConfig == null)
@@ -780,7 +780,7 @@ namespace Cavemen
 
 		public AnimationResource GetMenuAnimationResource(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations);
 			
 			AnimationResource animationResource = (AnimationResource)menuResources.FindResource(fullpath);
 			if (animationResource == null)
@@ -807,7 +807,7 @@ namespace Cavemen
 		
 		public CMenuConfig GetMenuConfig(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus);
 
 			CMenuConfig menuConfig = (CMenuConfig)menuResources.FindResource(fullpath);
 
@@ -831,7 +831,7 @@ namespace Cavemen
 		
 		public CMenu GetMenu(string filename)
 		{
-			string fullpathNotMenu = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpathNotMenu = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus);
 			// The built CMenu is cached beside its config under the config's path plus "?menu", so
 			// that the two keys never collide.
 			string fullpath = fullpathNotMenu + "?menu";
@@ -849,7 +849,7 @@ namespace Cavemen
 		
 		public CMenuItemConfig GetMenuItemConfig(string filename)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus);
 
 			CMenuItemConfig menuItemConfig = (CMenuItemConfig)menuResources.FindResource(fullpath);
 
@@ -913,7 +913,7 @@ namespace Cavemen
 
 		public void AddUniqueMenuAnimationResource(string filename, AnimationResource animationResource)
 		{
-		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations).ToLower();
+		string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Animations);
 			
 		object resource = menuResources.FindResource(fullpath);
 		if (resource == null)
@@ -935,7 +935,7 @@ namespace Cavemen
 
 			// if we only have a prefixFilename, then we don't have a palette
 			// entry extents to worry about
-			string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images).ToLower();
+			string fullpathNotExtent = GetFullPath(prefixFilename, CResourceManager.DataSubdirectory.Images);
 			string fullpath = fullpathNotExtent;
 			if (decode)
 			{
@@ -965,7 +965,7 @@ namespace Cavemen
 
 		public void AddUniqueMenu(string menuConfigFilename, CMenuConfig menuConfig, CMenu menu)
 		{
-			string fullpathNotMenu = GetFullPath(menuConfigFilename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpathNotMenu = GetFullPath(menuConfigFilename, CResourceManager.DataSubdirectory.Menus);
 			string fullpath = fullpathNotMenu + "?menu";
 
 			// The config and its resources are registered only once. A second menu for an
@@ -999,7 +999,7 @@ namespace Cavemen
 
 		public void AddUniqueMenuItemConfig(string filename, CMenuItemConfig menuItemConfig)
 		{
-			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus).ToLower();
+			string fullpath = GetFullPath(filename, CResourceManager.DataSubdirectory.Menus);
 
 			object resource = menuResources.FindResource(fullpath);
 			if (resource == null)
@@ -1067,13 +1067,13 @@ namespace Cavemen
 		/// </summary>
 		private ArchiveFile GetArchiveFile(string filename)
 		{
-			filename = Path.GetFullPath(filename).ToLower();
+			filename = Path.GetFullPath(filename);
 			
-			ArchiveFile archive = (ArchiveFile)archiveFiles.FindResource(filename);
+			ArchiveFile archive = (ArchiveFile)archiveFiles.FindResource(filename.ToLower());
 			if (archive == null)
 			{
 				archive = new ArchiveFile(filename);
-				archiveFiles.AddResource(filename, archive);
+				archiveFiles.AddResource(filename.ToLower(), archive);
 			}
 			return archive;
 		}
@@ -1207,7 +1207,7 @@ namespace Cavemen
 			
 			// hssArchive.DLL opens a file with path of DATA/FILE.DAT when
 			// contained within data.vgd repository.
-			if (root != null && root.Length > 0 && root[0]==Path.DirectorySeparatorChar)
+			if (root != null && root.Length > 0 && root[0]=='\\')
 			{
 				root = root.Substring(1);
 			}
@@ -1223,12 +1223,13 @@ namespace Cavemen
 			{
 				// The result keeps the archive?path form that GetFileStream, GetFileData and
 				// SetupDataArchiveFileAndDirectory split again on the first '?'.
-				path = root + "?" + path;
+				// Entries are named with '\\' as Pack writes them; only the entry is lower-cased,
+				// so the archive is still found on a case-sensitive disk.
+				return root + "?" + path.Replace('/', '\\').ToLower();
 			}
 			
-			// The key is lower-cased so that cache lookups ignore case. Callers lower-case the
-			// result again, which changes nothing.
-			return path.ToLower();
+			// A file on disk keeps its case, with the separators of this system.
+			return path.Replace('\\', Path.DirectorySeparatorChar);
 		}
 		
 		// used for both ArchiveFile and File System

@@ -115,8 +115,8 @@ namespace Cavemen.Engine
         /// <returns></returns>
         public string[] GetFiles(string directory)
         {
-            // A trailing backslash is added so the comparison matches GetDirectoryName plus one
-            // separator.
+            // A trailing backslash is added so the comparison matches the folder part of an entry,
+            // which ends in its last backslash.
             if(!directory.EndsWith("\\"))
             {
                 directory += "\\";
@@ -127,7 +127,7 @@ namespace Cavemen.Engine
             {
                 string tmp = fileNames[i];
                 // Only direct children match; files in deeper subfolders are excluded.
-                if(Path.GetDirectoryName(tmp.ToLower()) + "\\" == directory)
+                if(tmp.Substring(0, tmp.LastIndexOf('\\') + 1).ToLower() == directory)
                 {
                     outFileNames.Add(tmp);
                 }

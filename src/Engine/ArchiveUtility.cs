@@ -55,6 +55,8 @@ namespace Cavemen.Engine
                     {
                         actualDir = actualDir.Substring(sourceDirectory.Length);
                     }
+                    // Entries are always named with '\\', whatever this system's separator.
+                    actualDir = actualDir.Replace(Path.DirectorySeparatorChar, '\\');
                     // if we're on the actual directory, we'll start with '\\' since we've
                     // cut off the directory...
                     if(actualDir.StartsWith("\\"))
@@ -78,6 +80,7 @@ namespace Cavemen.Engine
                 {
                     file = file.Substring(sourceDirectory.Length);
                 }
+                file = file.Replace(Path.DirectorySeparatorChar, '\\');
                 if(file.StartsWith("\\"))
                 {
                     file = file.Substring(1);

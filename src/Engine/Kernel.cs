@@ -62,7 +62,7 @@ namespace Cavemen.Engine {
     /// <param name="filename">filename (no absolute path)</param>
     /// <returns>filename including its current directory</returns>
     public static string GetFullPath( string filename ) {
-      return Path.Combine( GetRootDirectory(), filename );
+      return Path.Combine( GetRootDirectory(), filename.Replace('\\', Path.DirectorySeparatorChar) );
     }
 
     public Kernel() {
