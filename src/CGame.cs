@@ -1700,6 +1700,12 @@ namespace Cavemen
 			{
 				inputSystem.InputSource = null;
 			}
+
+			// Undo the device changes while another program has the screen.
+			if (deviceManager != null)
+			{
+				deviceManager.HandleLostWindowFocus();
+			}
 		}
 
 		/// <summary>
@@ -1716,6 +1722,12 @@ namespace Cavemen
 			if (inputSystem != null && renderSystem != null)
 			{
 				inputSystem.InputSource = renderSystem.RenderTarget;
+			}
+
+			// Apply the device changes again.
+			if (deviceManager != null)
+			{
+				deviceManager.HandleGotWindowFocus();
 			}
 		}
 	}

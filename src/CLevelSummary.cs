@@ -302,12 +302,11 @@ namespace Cavemen {
             // from starting it again when OnSlideshowEnd makes this menu current again.
             if (levelConfig.Outro != null && CGame.Instance.World.LevelResult.CanMoveOn() && !playedOutroSlideshow) {
                 CCampaignConfig campaign = CGame.Instance.Campaign;
-                // Reaching the last area and a level number equal to the first area's level count
-                // counts as finishing the campaign. The -1 checks keep out levels that are not
+                // Reaching the last level of the last area counts as finishing the campaign. The -1 checks keep out levels that are not
                 // part of the campaign.
                 if (levelDetails.LevelAreaNumber != -1 && levelDetails.LevelNumber != -1 &&
                     levelDetails.LevelAreaNumber == campaign.Areas.Length && 
-                    levelDetails.LevelNumber == campaign.Areas[0].Levels.Length) {
+                    levelDetails.LevelNumber == campaign.Areas[campaign.Areas.Length - 1].Levels.Length) {
                         CGame.Instance.SoundSystem.MenuSounds.Play(
                             (int)PredefinedMenuSounds.Sounds.CampaignComplete, true);
                 }
@@ -351,7 +350,7 @@ namespace Cavemen {
                     // slideshow, so it is not played a second time here.
                     if (levelDetails.LevelAreaNumber != -1 && levelDetails.LevelNumber != -1 &&
                         levelDetails.LevelAreaNumber == campaign.Areas.Length &&
-                        levelDetails.LevelNumber == campaign.Areas[0].Levels.Length &&
+                        levelDetails.LevelNumber == campaign.Areas[campaign.Areas.Length - 1].Levels.Length &&
                         levelConfig.Outro == null) {
                             CGame.Instance.SoundSystem.MenuSounds.Play(
                                 (int)PredefinedMenuSounds.Sounds.CampaignComplete, true);

@@ -281,6 +281,23 @@ namespace Cavemen
 
 		#endregion
 
+		#region Construction
+
+		/// <summary>
+		/// Menus are drawn through a 240x320 camera, the same size as the world camera.
+		/// </summary>
+		public CMenuSystem()
+		{
+			instance = this;
+			this.globalMenuRegistry = new CavemenMenuRegistry();
+			this.menuSystemCanvas = new Cavemen.Engine.Canvas();
+			this.menuClipRegion = new Cavemen.Engine.CRegion();
+			this.menuCamera = new Rectangle(0, 0, 240, 320);
+			MenuClipInfinite();
+		}
+
+		#endregion
+
 		#region ISystem Functions
 
 		/// <summary>

@@ -196,18 +196,18 @@ namespace Cavemen
 				};
 
 			// map buttons to abilities
-			abilityButtons[(int)Caveman.Ability.Blocker] = userInterfaceMenuConfig.cAbilityButtonBlocker;
-			abilityButtons[(int)Caveman.Ability.Tunneler] = userInterfaceMenuConfig.cAbilityButtonTunneler;
-			abilityButtons[(int)Caveman.Ability.Digger] = userInterfaceMenuConfig.cAbilityButtonDigger;
-			abilityButtons[(int)Caveman.Ability.Burrower] = userInterfaceMenuConfig.cAbilityButtonBurrower;
-			abilityButtons[(int)Caveman.Ability.Parachuter] = userInterfaceMenuConfig.cAbilityButtonParachuter;
-			abilityButtons[(int)Caveman.Ability.Glider] = userInterfaceMenuConfig.cAbilityButtonGlider;
-			abilityButtons[(int)Caveman.Ability.Climber] = userInterfaceMenuConfig.cAbilityButtonClimber;
-			abilityButtons[(int)Caveman.Ability.Thrower] = userInterfaceMenuConfig.cAbilityButtonThrower;
-			abilityButtons[(int)Caveman.Ability.LongJumper] = userInterfaceMenuConfig.cAbilityButtonLongJumper;
-			abilityButtons[(int)Caveman.Ability.SlingShotter] = userInterfaceMenuConfig.cAbilityButtonSlingShotter;
-			abilityButtons[(int)Caveman.Ability.Pusher] = userInterfaceMenuConfig.cAbilityButtonPusher;
-			abilityButtons[(int)Caveman.Ability.Exploder] = userInterfaceMenuConfig.cAbilityButtonExploder;
+			abilityButtons[(int)Caveman.Ability.Blocker & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonBlocker;
+			abilityButtons[(int)Caveman.Ability.Tunneler & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonTunneler;
+			abilityButtons[(int)Caveman.Ability.Digger & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonDigger;
+			abilityButtons[(int)Caveman.Ability.Burrower & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonBurrower;
+			abilityButtons[(int)Caveman.Ability.Parachuter & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonParachuter;
+			abilityButtons[(int)Caveman.Ability.Glider & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonGlider;
+			abilityButtons[(int)Caveman.Ability.Climber & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonClimber;
+			abilityButtons[(int)Caveman.Ability.Thrower & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonThrower;
+			abilityButtons[(int)Caveman.Ability.LongJumper & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonLongJumper;
+			abilityButtons[(int)Caveman.Ability.SlingShotter & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonSlingShotter;
+			abilityButtons[(int)Caveman.Ability.Pusher & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonPusher;
+			abilityButtons[(int)Caveman.Ability.Exploder & (int)Caveman.Ability.IndexMask] = userInterfaceMenuConfig.cAbilityButtonExploder;
 
 			// layout the buttons - first row
 			Point buttonPos = userInterfaceMenuConfig.TopLeftMenuPos;
@@ -306,27 +306,27 @@ namespace Cavemen
 			userInterfaceMenuLabelConfig.FontStyle = FontStyle.Regular;
 			userInterfaceMenuLabelConfig.Text = "0";
 			userInterfaceMenuLabelConfig.CacheResources( CGame.Instance.ResourceManager );
-			abilityLabels[(int)Caveman.Ability.Blocker] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Tunneler] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Digger] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Burrower] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Parachuter] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Glider] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Climber] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Thrower] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.LongJumper] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.SlingShotter] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Pusher] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
-			abilityLabels[(int)Caveman.Ability.Exploder] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Blocker & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Tunneler & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Digger & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Burrower & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Parachuter & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Glider & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Climber & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Thrower & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.LongJumper & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.SlingShotter & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Pusher & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
+			abilityLabels[(int)Caveman.Ability.Exploder & (int)Caveman.Ability.IndexMask] = new CLabelMenuItem( userInterfaceMenuLabelConfig );
 
 			// This array follows the same order as abilities so each label lands on its matching
 			// button in the loop below.
 			CLabelMenuItem[] abilityCountLabels = new CLabelMenuItem[]
 			{
-				abilityLabels[(int)Caveman.Ability.Blocker], abilityLabels[(int)Caveman.Ability.Digger], abilityLabels[(int)Caveman.Ability.Tunneler],
-				abilityLabels[(int)Caveman.Ability.Burrower], abilityLabels[(int)Caveman.Ability.Climber], abilityLabels[(int)Caveman.Ability.Parachuter],
-				abilityLabels[(int)Caveman.Ability.Glider], abilityLabels[(int)Caveman.Ability.LongJumper], abilityLabels[(int)Caveman.Ability.Thrower],
-				abilityLabels[(int)Caveman.Ability.SlingShotter], abilityLabels[(int)Caveman.Ability.Pusher], abilityLabels[(int)Caveman.Ability.Exploder]
+				abilityLabels[(int)Caveman.Ability.Blocker & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Digger & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Tunneler & (int)Caveman.Ability.IndexMask],
+				abilityLabels[(int)Caveman.Ability.Burrower & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Climber & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Parachuter & (int)Caveman.Ability.IndexMask],
+				abilityLabels[(int)Caveman.Ability.Glider & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.LongJumper & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Thrower & (int)Caveman.Ability.IndexMask],
+				abilityLabels[(int)Caveman.Ability.SlingShotter & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Pusher & (int)Caveman.Ability.IndexMask], abilityLabels[(int)Caveman.Ability.Exploder & (int)Caveman.Ability.IndexMask]
 			};
 
 			// place in ability buttons

@@ -154,6 +154,39 @@ namespace Cavemen
 		}
 		public CRegion WorldClipRegion { get { return worldClipRegion; } }
 				
+		public CWorld()
+		{
+			instance = this;
+			
+			// The world objects layer draws, back to front: cavemen going into the exit cave
+			// (behind the caves), caves, interactive objects, cavemen, projectiles.
+			worldLayers = new Canvas();
+			worldObjectsLayer = new Canvas();
+			cavemenExitingLayer = new Canvas();
+			cavesLayer = new Canvas();
+			interactiveLayer = new Canvas();
+			cavemenLayer = new Canvas();
+			projectileLayer = new Canvas();
+			worldObjectsLayer.AddLayer(cavemenExitingLayer);
+			worldObjectsLayer.AddLayer(cavesLayer);
+			worldObjectsLayer.AddLayer(interactiveLayer);
+			worldObjectsLayer.AddLayer(cavemenLayer);
+			worldObjectsLayer.AddLayer(projectileLayer);
+			worldClipRegion = new CRegion();
+			
+			// Activate sizes the collision system to the level.
+			collisionSystem = new CCollisionSystem(new Size(240, 320));
+			collisionSystem.CavemanSurfaceCollision += new CCollisionSystem.CavemanSurfaceCollisionHandler(OnCavemanSurfaceCollision);
+			collisionSystem.CavemanInteractiveObjectCollision += new CCollisionSystem.CavemanInteractiveObjectCollisionHandler(OnCavemanInteractiveObjectCollision);
+			collisionSystem.CavemanCavemanCollision += new CCollisionSystem.CavemanCavemanCollisionHandler(OnCavemanCavemanCollision);
+			collisionSystem.CavemanCaveCollision += new CCollisionSystem.CavemanCaveCollisionHandler(OnCavemanCaveCollision);
+			collisionSystem.ProjectileCollision += new CCollisionSystem.ProjectileCollisionHandler(OnProjectileCollision);
+			
+			userInterface = new CUserInterface();
+			levelDetails = new CLevelDetails();
+			levelResult = new CLevelResult();
+		}
+		
 		/// <summary>
 		/// Starts a game on a given level.
 		/// </summary>
@@ -804,6 +837,8 @@ namespace Cavemen
 		private void OnExit(Caveman caveman)
 		{
 			levelResult.TotalSurvived++;
+			if (caveman == uggInstance)
+				levelResult.UggSurvived = true;
 			cavemenToRemove.Add(caveman);
 		}
 

@@ -10,8 +10,8 @@ namespace Cavemen
     {
         private Point cPosition;
         private Size cSize;
-        private CameraMoveData cameraMoveDataCache;
-        private CameraResizeData cameraResizeDataCache;
+        private CameraMoveData cameraMoveDataCache = new CameraMoveData(Point.Empty, Point.Empty);
+        private CameraResizeData cameraResizeDataCache = new CameraResizeData(Size.Empty, Size.Empty);
 
         /// <summary>
         /// The position of the upper-left corner of the rectangle.

@@ -218,9 +218,7 @@ public class CavemenDeviceManager
 
   private bool IsSupported(Size resolution)
   {
-    // Integer division: 320/240 gives 1, which never equals 1.333..., so this check rejects every
-    // size.
-    double ratio = resolution.Width / resolution.Height;
+    double ratio = (double)resolution.Width / resolution.Height;
 
     if (ratio != SUPPORTED_ASPECT_RATIO) return false;
 

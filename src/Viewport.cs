@@ -11,8 +11,8 @@ namespace Cavemen
     {
         private Point vPosition;
         private Size vSize;
-        private ViewportMoveData viewportMoveDataCache;
-        private ViewportResizeData viewportResizeDataCache;
+        private ViewportMoveData viewportMoveDataCache = new ViewportMoveData(Point.Empty, Point.Empty);
+        private ViewportResizeData viewportResizeDataCache = new ViewportResizeData(Size.Empty, Size.Empty);
 
         /// <summary>
         /// The position of the upper-left corner of the rectangle.
