@@ -351,8 +351,10 @@ namespace Cavemen
             CLevelIntroduction scLevelIntro = CMenuSystem.Instance.GlobalMenuRegistry.LevelIntroductionMenuInstance;
 
             // Remembers the campaign archive so Activated can restore it after the custom level.
-            // It must be read before the assignment below overwrites it.
-            saveCampaignDataArchiveFile = CGame.Instance.ResourceManager.DataArchiveFile;
+            // It must be read before the assignment below overwrites it, and only once: a second
+            // level chosen from the list without passing Activated finds a custom level there.
+            if (saveCampaignDataArchiveFile == null)
+                saveCampaignDataArchiveFile = CGame.Instance.ResourceManager.DataArchiveFile;
             CGame.Instance.ResourceManager.DataArchiveFile = levelFilenames[itemIndex];
             // -1, -1 stand for area and level numbers when playing a custom level. The level is
             // read as "level.xml" inside the archive that was just selected.

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Windows.Forms;
 using Cavemen;
 using Xunit;
 
@@ -11,7 +13,7 @@ public class StartTests
 		Assert.False(parameters.Fullscreen);
 		Assert.True(parameters.Border);
 		Assert.Equal(50f, parameters.GameCameraScrollSpeed);
-		Assert.Equal(new System.Drawing.Size(320, 240), parameters.ScreenSize);
+		Assert.Equal(new Size(320, 240), parameters.ScreenSize);
 	}
 
 	[Fact]
@@ -20,9 +22,15 @@ public class StartTests
 		StartupParameters parameters = new StartupParameters();
 		parameters.DecodeCommandLine(new string[] { "-screensize", "big", "-border", "yes", "-gamecamerascrollspeed", "fast", "-fullscreen" });
 
-		Assert.Equal(new System.Drawing.Size(240, 320), parameters.ScreenSize);
+		Assert.Equal(new Size(240, 320), parameters.ScreenSize);
 		Assert.False(parameters.Border);
 		Assert.Equal(0f, parameters.GameCameraScrollSpeed);
 		Assert.False(parameters.Fullscreen);
+	}
+
+	[Fact]
+	public void GameStartsToTheMainMenu()
+	{
+		Assert.True(GameRunner.RunUntil(new string[0], delegate { return CMenuSystem.Instance.ActiveMenu is CMainMenu; }));
 	}
 }
