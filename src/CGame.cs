@@ -877,14 +877,14 @@ namespace Cavemen
 				CampaignAreaIndex++;
 			}
 
-			// After the last level the position wraps to the start and the campaign is marked
-			// completed.
+			// After the last level the campaign is marked completed and the position wraps to the
+			// start. The mark comes first, so the index setters save it with the position.
 			if (CampaignAreaIndex >= campaign.Areas.Length)
 			{	// We are done.
+				campaignProgress.Completed = true;
+
 				CampaignLevelIndex = 0;
 				CampaignAreaIndex = 0;
-
-				campaignProgress.Completed = true;
 			}
 		}
 
