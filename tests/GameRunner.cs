@@ -14,12 +14,16 @@ public static class GameRunner
 		CGame game = new CGame(Program.ReadStartupParameters(args));
 		Stopwatch watch = Stopwatch.StartNew();
 		bool reached = false;
+		Exception failure = null;
 		Timer timer = new Timer();
 		timer.Interval = 50;
 		timer.Tick += delegate
 		{
-			reached = done();
-			if (reached || watch.Elapsed.TotalSeconds > 60)
+			// A step that throws ends the run; thrown inside the tick it would stop at WinForms'
+			// error dialog instead.
+			try { reached = done(); }
+			catch (Exception e) { failure = e; }
+			if (reached || failure != null || watch.Elapsed.TotalSeconds > 60)
 			{
 				timer.Stop();
 				game.Terminate();
@@ -28,6 +32,8 @@ public static class GameRunner
 		timer.Start();
 		game.Run();
 		timer.Dispose();
+		if (failure != null)
+			throw new Exception("A step failed", failure);
 		return reached;
 	}
 }
