@@ -1212,8 +1212,8 @@ namespace Cavemen
 				root = root.Substring(1);
 			}
 			// A path of length one is left as it is, so a lone separator is never reduced to an
-			// empty string.
-			if (path.Length>1 && path[0]==Path.DirectorySeparatorChar)
+			// empty string. Only a path inside an archive is trimmed; a disk path keeps its root.
+			if (root != null && path.Length>1 && path[0]==Path.DirectorySeparatorChar)
 			{
 				path = path.Substring(1);
 			}
