@@ -805,8 +805,8 @@ namespace Cavemen
 				renderTarget = null;
 			}
 
-			// Test-level runs never load a profile, so there is nothing to save.
-			if (startupParameters.TestLevel == null)
+			// Test-level and test-menu runs never load a profile, so there is nothing to save.
+			if (startupParameters.TestLevel == null && startupParameters.TestMenu == null)
 			{	// Save the player profile.
 				SavePlayerProfile();
 			}
