@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Windows.Forms;
 using Cavemen;
 
@@ -11,7 +12,12 @@ public static class GameRunner
 {
 	public static bool RunUntil(string[] args, Func<bool> done)
 	{
-		CGame game = new CGame(Program.ReadStartupParameters(args));
+		return RunUntil(Program.ReadStartupParameters(args), done);
+	}
+
+	public static bool RunUntil(StartupParameters parameters, Func<bool> done)
+	{
+		CGame game = new CGame(parameters);
 		Stopwatch watch = Stopwatch.StartNew();
 		bool reached = false;
 		Timer timer = new Timer();
@@ -29,5 +35,17 @@ public static class GameRunner
 		game.Run();
 		timer.Dispose();
 		return reached;
+	}
+
+	/// <summary>
+	/// Presses and releases the mouse at a point of the render target, as a tap does.
+	/// </summary>
+	public static void Click(int x, int y)
+	{
+		Control target = CGame.Instance.RenderSystem.RenderTarget;
+		MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+		BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+		typeof(Control).GetMethod("OnMouseDown", flags).Invoke(target, new object[] { e });
+		typeof(Control).GetMethod("OnMouseUp", flags).Invoke(target, new object[] { e });
 	}
 }
