@@ -7,23 +7,35 @@ using System.Text;
 
 namespace hssNET
 {
-    internal interface IPlayable
+    /// <summary>What a channel plays: the copied data, its length and whether it loops.</summary>
+    public abstract class Playable : IDisposable
     {
-        bool Loaded { get; }
-        double Seconds { get; }
-        bool loop();
+        protected byte[] data = null;
+        protected double seconds = 0;
+        private bool looping = false;
+
+        internal bool Loaded { get { return data != null; } }
+        internal double Seconds { get { return seconds; } }
+
+        public void loop(bool on)
+        {
+            looping = on;
+        }
+
+        public bool loop()
+        {
+            return looping;
+        }
+
+        public void Dispose()
+        {
+            data = null;
+        }
     }
 
     /// <summary>A RIFF/WAVE sound effect.</summary>
-    public class Sound : IPlayable, IDisposable
+    public class Sound : Playable
     {
-        private byte[] data = null;
-        private double seconds = 0;
-        private bool looping = false;
-
-        bool IPlayable.Loaded { get { return data != null; } }
-        double IPlayable.Seconds { get { return seconds; } }
-
         /// <summary>Reads a WAV file from memory and copies it. Returns 0 if it is valid.</summary>
         public int load(IntPtr ptr)
         {
@@ -77,21 +89,6 @@ namespace hssNET
             return 0;
         }
 
-        public void loop(bool on)
-        {
-            looping = on;
-        }
-
-        public bool loop()
-        {
-            return looping;
-        }
-
-        public void Dispose()
-        {
-            data = null;
-        }
-
         internal static string Tag(IntPtr ptr, int offset)
         {
             byte[] b = new byte[4];
@@ -101,17 +98,10 @@ namespace hssNET
     }
 
     /// <summary>A ProTracker MOD song.</summary>
-    public class Music : IPlayable, IDisposable
+    public class Music : Playable
     {
         private static readonly string[] Signatures =
             { "M.K.", "M!K!", "4CHN", "6CHN", "8CHN", "FLT4", "FLT8" };
-
-        private byte[] data = null;
-        private double seconds = 0;
-        private bool looping = false;
-
-        bool IPlayable.Loaded { get { return data != null; } }
-        double IPlayable.Seconds { get { return seconds; } }
 
         /// <summary>Reads a MOD file from memory and copies it. Returns 0 if it is valid.</summary>
         public int load(IntPtr ptr)
@@ -158,21 +148,6 @@ namespace hssNET
             // Default speed 6 ticks per row at 125 BPM (0.02 s per tick), 64 rows per pattern.
             seconds = songLength * 64 * 6 * 0.02;
             return 0;
-        }
-
-        public void loop(bool on)
-        {
-            looping = on;
-        }
-
-        public bool loop()
-        {
-            return looping;
-        }
-
-        public void Dispose()
-        {
-            data = null;
         }
     }
 }

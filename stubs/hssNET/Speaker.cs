@@ -73,7 +73,7 @@ namespace hssNET
             return channels[id];
         }
 
-        private int play(IPlayable item, int first, int end)
+        private int play(Playable item, int first, int end)
         {
             if (!opened || item == null || !item.Loaded)
             {
@@ -95,7 +95,7 @@ namespace hssNET
 
     public class Channel
     {
-        private IPlayable item = null;
+        private Playable item = null;
         private Stopwatch clock = new Stopwatch();
         private ushort vol = 64;
 
@@ -103,7 +103,7 @@ namespace hssNET
         {
         }
 
-        internal void start(IPlayable item)
+        internal void start(Playable item)
         {
             this.item = item;
             vol = 64;
