@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Cavemen;
 
 /// <summary>
 /// Runs the game as Main does, with a timer on the game's own thread that takes the steps of a
-/// test and ends the game when they are done (or after a minute).
+/// test and ends the game when they are done, after a minute, or when a step throws.
 /// </summary>
 public static class GameRunner
 {
@@ -14,12 +16,15 @@ public static class GameRunner
 		CGame game = new CGame(Program.ReadStartupParameters(args));
 		Stopwatch watch = Stopwatch.StartNew();
 		bool reached = false;
+		Exception failure = null;
 		Timer timer = new Timer();
 		timer.Interval = 50;
 		timer.Tick += delegate
 		{
-			reached = done();
-			if (reached || watch.Elapsed.TotalSeconds > 60)
+			// A step that throws ends the game at once (an exception left in the loop would stall it).
+			try { reached = done(); }
+			catch (Exception e) { failure = e; }
+			if (reached || failure != null || watch.Elapsed.TotalSeconds > 60)
 			{
 				timer.Stop();
 				game.Terminate();
@@ -28,6 +33,32 @@ public static class GameRunner
 		timer.Start();
 		game.Run();
 		timer.Dispose();
+		if (failure != null)
+			throw new Exception("A step failed", failure);
 		return reached;
+	}
+
+	/// <summary>
+	/// Taps a screen point the way the window's mouse events reach the game: down then up,
+	/// through the input system's own handlers.
+	/// </summary>
+	public static void Tap(Point screen)
+	{
+		MouseEventArgs args = new MouseEventArgs(MouseButtons.Left, 1, screen.X, screen.Y, 0);
+		foreach (string handler in new string[] { "OnMouseDown", "OnMouseUp" })
+			typeof(CInputSystem).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(CGame.Instance.InputSystem, new object[] { null, args });
+	}
+
+	/// <summary>Taps the middle of a button held in a menu's config field (for example "menuConfig", "cPlay").</summary>
+	public static void Tap(CMenu menu, string configField, string buttonField)
+	{
+		object config = Field(menu, configField);
+		CMenuItem item = (CMenuItem)Field(config, buttonField);
+		Tap(CMenuSystem.Instance.MenuToScreen(new Point(item.Position.X + item.Size.Width / 2, item.Position.Y + item.Size.Height / 2)));
+	}
+
+	public static object Field(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
 	}
 }
