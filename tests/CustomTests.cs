@@ -215,7 +215,7 @@ public class CustomTests
 	{
 		if (!(CMenuSystem.Instance.ActiveMenu is T) && !(CMenuSystem.Instance.ActiveUserInterfaceMenu is T && CMenuSystem.Instance.ActiveMenu == null))
 			return false;
-		GameRunner.Click(point.X, point.Y);
+		GameRunner.Tap(point);
 		return true;
 	}
 

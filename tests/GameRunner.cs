@@ -1,12 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Cavemen;
 
 /// <summary>
 /// Runs the game as Main does, with a timer on the game's own thread that takes the steps of a
-/// test and ends the game when they are done (or after a minute).
+/// test and ends the game when they are done, after a minute, or when a step throws.
 /// </summary>
 public static class GameRunner
 {
@@ -44,14 +45,26 @@ public static class GameRunner
 	}
 
 	/// <summary>
-	/// Presses and releases the mouse at a point of the render target, as a tap does.
+	/// Presses and releases the mouse at a screen point of the render target, as a tap does.
 	/// </summary>
-	public static void Click(int x, int y)
+	public static void Tap(Point screen)
 	{
 		Control target = CGame.Instance.RenderSystem.RenderTarget;
-		MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-		BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-		typeof(Control).GetMethod("OnMouseDown", flags).Invoke(target, new object[] { e });
-		typeof(Control).GetMethod("OnMouseUp", flags).Invoke(target, new object[] { e });
+		MouseEventArgs args = new MouseEventArgs(MouseButtons.Left, 1, screen.X, screen.Y, 0);
+		foreach (string handler in new string[] { "OnMouseDown", "OnMouseUp" })
+			typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { args });
+	}
+
+	/// <summary>Taps the middle of a button held in a menu's config field (for example "menuConfig", "cPlay").</summary>
+	public static void Tap(CMenu menu, string configField, string buttonField)
+	{
+		object config = Field(menu, configField);
+		CMenuItem item = (CMenuItem)Field(config, buttonField);
+		Tap(CMenuSystem.Instance.MenuToScreen(new Point(item.Position.X + item.Size.Width / 2, item.Position.Y + item.Size.Height / 2)));
+	}
+
+	public static object Field(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
 	}
 }
