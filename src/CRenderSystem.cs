@@ -481,6 +481,8 @@ namespace Cavemen
         public Rectangle WorldToScreenClamp(Rectangle rect)
         {
             Rectangle ret = WorldToScreen(rect);
+            // Rounding can leave a scaled image's edge a pixel outside the converted rectangle.
+            ret.Inflate(1, 1);
             // Intersect leaves an empty rectangle when the result lies wholly outside the
             // viewport.
             ret.Intersect(viewport.Rectangle);

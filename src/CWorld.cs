@@ -470,24 +470,11 @@ namespace Cavemen
 			else
 				target.ResetClip();
 			
+			// The layers are drawn through the whole camera-to-viewport mapping even when the clip
+			// is finite, so a scaled viewport puts each pixel where a full redraw puts it; the clip
+			// region limits the pixels to the dirty rectangles.
 			if (!isClipEmpty)
-			{
-				if (!isClipInfinite)
-				{
-					// Only the union of dirty rectangles is redrawn from the world layers; the
-					// clip region then limits pixels to the actual rectangles.
-					Rectangle newSource      = new Rectangle(unionClipRectsTL.X,
-						unionClipRectsTL.Y,
-						unionClipRectsBR.X - unionClipRectsTL.X,
-						unionClipRectsBR.Y - unionClipRectsTL.Y);
-					Rectangle newDestination = CGame.Instance.RenderSystem.WorldToScreen(newSource);
-					worldLayers.Draw(target, newSource, newDestination);
-				}
-				else
-				{
-					worldLayers.Draw(target, source, destination);
-				}
-			}
+				worldLayers.Draw(target, source, destination);
 				
 			CMenuSystem.Instance.DrawGameOverlay(target, source, destination);
 			
