@@ -94,8 +94,6 @@ namespace Cavemen
 				
 		// World Bounds
 		private CRegion worldClipRegion = null;
-		private Point unionClipRectsTL = new Point(Int32.MaxValue, Int32.MaxValue);
-		private Point unionClipRectsBR = new Point(Int32.MinValue, Int32.MinValue);
 		private bool isClipEmpty = false;
 		private bool isClipInfinite = false;
 		private Rectangle cameraRectCache = new Rectangle();
@@ -633,40 +631,9 @@ namespace Cavemen
 	 			|| rect.Y >= cameraRectCache.Bottom)
 		 		return;
 			
-			// Update Invalid Bounds
-			if (isClipEmpty)
-			{
-				unionClipRectsTL.X = rect.X;
-				unionClipRectsTL.Y = rect.Y;
-				unionClipRectsBR.X = rect.Right;
-				unionClipRectsBR.Y = rect.Bottom;
-			}
-			else
-			{
-				if (rect.X < unionClipRectsTL.X)
-					unionClipRectsTL.X = rect.X;
-				if (rect.Y < unionClipRectsTL.Y)
-					unionClipRectsTL.Y = rect.Y;
-				if (rect.Right  > unionClipRectsBR.X)
-					unionClipRectsBR.X = rect.Right;
-				if (rect.Bottom > unionClipRectsBR.Y)
-					unionClipRectsBR.Y = rect.Bottom;
-			}
-			// The union is clamped to the cached camera rectangle so the redraw source never
-			// reaches outside the visible area.
-			if (unionClipRectsTL.X < cameraRectCache.X)
-				unionClipRectsTL.X = cameraRectCache.X;
-			if (unionClipRectsTL.Y < cameraRectCache.Y)
-				unionClipRectsTL.Y = cameraRectCache.Y;
-			if (unionClipRectsBR.X > cameraRectCache.Right)
-				unionClipRectsBR.X = cameraRectCache.Right;
-			if (unionClipRectsBR.Y > cameraRectCache.Bottom)
-				unionClipRectsBR.Y = cameraRectCache.Bottom;
-			
 			isClipEmpty = false;
 			
-			// The region is kept in screen coordinates while the union bounds stay in world
-			// coordinates; an empty converted rectangle adds nothing.
+			// The region is kept in screen coordinates; an empty converted rectangle adds nothing.
 			Rectangle convertedRect = CGame.Instance.RenderSystem.WorldToScreenClamp(rect);
 			if (!convertedRect.IsEmpty)
 				worldClipRegion.Union(convertedRect);
