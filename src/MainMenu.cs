@@ -336,6 +336,8 @@ namespace Cavemen
 
             scGenericList.BackButtonPressed -= new CGenericListMenu.BackPressedHandler(OnCustomLevelBackPressed);
             scGenericList.ListButtonPressed -= new CGenericListMenu.ListButtonPressedHandler(OnCustomLevelListItemPressed);
+            // Cleared before SetAsCurrentMenu, because Activated would show this list again.
+            CGame.Instance.PlayingCustomLevel = false;
             SetAsCurrentMenu();
         }
 
@@ -359,6 +361,7 @@ namespace Cavemen
             // -1, -1 stand for area and level numbers when playing a custom level. The level is
             // read as "level.xml" inside the archive that was just selected.
             scLevelIntro.LevelDetails.SetupLevel(-1, -1, "level.xml", false);
+            CGame.Instance.PlayingCustomLevel = true;
 
             scLevelIntro.SetAsCurrentMenu();
         }

@@ -17,7 +17,7 @@ public class CustomTests
 	// Taps on the 240x320 screen, where the shipped menus put their buttons.
 	static readonly Point MainPlay = new Point(114, 73), MainCustomCampaign = new Point(114, 128),
 		MainCustomLevel = new Point(114, 155), CampaignBack = new Point(114, 128),
-		ListFirst = new Point(40, 69), ListSecond = new Point(40, 90),
+		ListFirst = new Point(40, 69), ListSecond = new Point(40, 90), ListBack = new Point(114, 273),
 		IntroPlay = new Point(114, 219), IntroBack = new Point(114, 248),
 		GameMenuButton = new Point(152, 222), GameMenuMainMenu = new Point(114, 150),
 		SlideSkip = new Point(114, 275);
@@ -52,6 +52,8 @@ public class CustomTests
 				delegate { archives[1] = Archive(); return Tap<CLevelIntroduction>(IntroPlay); },
 				delegate { return CGame.Instance.World.IsActive && Tap<CUserInterfaceMenu>(GameMenuButton); },
 				delegate { return Tap<CGameMenu>(GameMenuMainMenu); },
+				// The in-game Main Menu returns to the list, whose Back reaches the main buttons.
+				delegate { return Tap<CGenericListMenu>(ListBack); },
 				delegate { archives[2] = CGame.Instance.ResourceManager.DataArchiveFile; return Tap<CMainMenu>(MainPlay); },
 				delegate { return CMenuSystem.Instance.ActiveMenu is CLevelIntroduction; })));
 		}
