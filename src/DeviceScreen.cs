@@ -176,9 +176,8 @@ namespace Cavemen
             dm.Fields |= DM_DISPLAYORIENTATION;
             dm.DisplayOrientation = (int)angle;
 
-            // CDS_TEST asks the driver only to validate the mode, and a zero return is treated as
-            // success.
-            int res = ChangeDisplaySettingsEx(null, ref dm, IntPtr.Zero, CDS_TEST, IntPtr.Zero);
+            // Flags 0 apply the orientation at once (a dynamic change); a zero return is success.
+            int res = ChangeDisplaySettingsEx(null, ref dm, IntPtr.Zero, 0, IntPtr.Zero);
             if (res == 0)
             {
                 return Result.RTrue;
