@@ -302,8 +302,8 @@ namespace Cavemen {
             // from starting it again when OnSlideshowEnd makes this menu current again.
             if (levelConfig.Outro != null && CGame.Instance.World.LevelResult.CanMoveOn() && !playedOutroSlideshow) {
                 CCampaignConfig campaign = CGame.Instance.Campaign;
-                // Reaching the last level of the last area counts as finishing the campaign. The -1 checks keep out levels that are not
-                // part of the campaign.
+                // Reaching the last level of the last area counts as finishing the campaign. The -1
+                // checks keep out levels that are not part of the campaign.
                 if (levelDetails.LevelAreaNumber != -1 && levelDetails.LevelNumber != -1 &&
                     levelDetails.LevelAreaNumber == campaign.Areas.Length && 
                     levelDetails.LevelNumber == campaign.Areas[campaign.Areas.Length - 1].Levels.Length) {
