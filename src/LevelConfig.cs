@@ -305,10 +305,9 @@ namespace Cavemen
             if(MusicSoundSetFilename != null)
             {
                 CSoundSystem ss = CGame.Instance.SoundSystem;
-                // new Guid throws if MusicSoundSetGUID is null or not a valid GUID string. A
-                // filename without a GUID therefore fails here rather than falling through to the
-                // load.
-                if(ss.MusicSounds.GUID.CompareTo(new Guid(MusicSoundSetGUID)) == 0)
+                // A filename without a GUID is loaded from the filename; new Guid still throws on a
+                // GUID string that is not valid.
+                if(MusicSoundSetGUID != null && ss.MusicSounds.GUID.CompareTo(new Guid(MusicSoundSetGUID)) == 0)
                     cMusicSoundSet = ss.MusicSounds;
                 else
                     cMusicSoundSet = CGame.Instance.SoundSystem.LoadNonGameSoundSet(MusicSoundSetFilename, CSoundSystem.SoundType.Music);

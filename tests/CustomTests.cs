@@ -282,7 +282,9 @@ public class CustomTests
 		MakePak(pak, delegate(string folder)
 		{
 			string levels = Path.Combine(folder, "Levels");
-			string level = File.ReadAllText(Path.Combine(levels, "Level1.xml")).Replace("First Steps", levelName);
+			// The level names its music by filename alone, with no GUID.
+			string level = File.ReadAllText(Path.Combine(levels, "Level1.xml")).Replace("First Steps", levelName)
+				.Replace("<m f=\"MusicSoundSetGUID\">e7a1d2c4-9b3f-4e8a-a5c6-2f4b8d0e1a73</m>", "");
 			Directory.Delete(levels, true);
 			Directory.CreateDirectory(levels);
 			File.WriteAllText(Path.Combine(levels, "level.xml"), level);
