@@ -32,10 +32,11 @@ namespace Cavemen
 			get { return items; }
 			set
 			{
-				// Setting Items makes every entry selectable again and marks every entry as not
-				// yet shortened, so a new list is measured afresh.
+				// Setting Items makes every entry selectable again, marks every entry as not yet
+				// shortened and scrolls back to the top, so a new list is measured afresh.
 				items = value;
 				itemsProcessed = null;
+				topItemIndex = 0;
 
 				if (items != null)
 				{

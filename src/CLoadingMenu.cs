@@ -97,8 +97,10 @@ namespace Cavemen {
             progressImage.Position = menuConfig.ProgressImagePosition;
             progressImage.UseAutoTransparency = true;
             AddMenuItem(progressImage);
-            menuConfig.cProgressText.Position = menuConfig.ProgressTextPosition;
-            AddMenuItem(menuConfig.cProgressText);
+            if (menuConfig.cProgressText != null) {
+                menuConfig.cProgressText.Position = menuConfig.ProgressTextPosition;
+                AddMenuItem(menuConfig.cProgressText);
+            }
         }
 
         public void UpdateProgress(float proportion, string progressMessage) {
@@ -106,17 +108,21 @@ namespace Cavemen {
             // gives round(2.5), which is 2 under the default banker's rounding. A proportion above
             // 1 would index past the array.
             int progressIndex = (int) Math.Round(proportion / menuConfig.cProgressImageIncrement);
-            progressImage.Image = menuConfig.cProgressImages[progressIndex];
-            if (progressMessage == null) {
-                menuConfig.cProgressText.Visible = false;
-            } else {
-                menuConfig.cProgressText.Visible = true;
-                menuConfig.cProgressText.Text = progressMessage;
-				System.Drawing.Point pos = menuConfig.cProgressText.Position;
-				// The text is centered on a fixed width of 240 pixels, not on the camera size.
-				pos.X = (240 - menuConfig.cProgressText.Size.Width) / 2;
-				menuConfig.cProgressText.Position = pos;
-	        }
+            if (menuConfig.cProgressImages != null) {
+                progressImage.Image = menuConfig.cProgressImages[progressIndex];
+            }
+            if (menuConfig.cProgressText != null) {
+                if (progressMessage == null) {
+                    menuConfig.cProgressText.Visible = false;
+                } else {
+                    menuConfig.cProgressText.Visible = true;
+                    menuConfig.cProgressText.Text = progressMessage;
+					System.Drawing.Point pos = menuConfig.cProgressText.Position;
+					// The text is centered on a fixed width of 240 pixels, not on the camera size.
+					pos.X = (240 - menuConfig.cProgressText.Size.Width) / 2;
+					menuConfig.cProgressText.Position = pos;
+		        }
+            }
             // The frame is forced to draw because loading blocks the normal render loop, and
             // without this no progress would be shown.
             CGame.Instance.RenderSystem.ForceDraw();

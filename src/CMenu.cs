@@ -182,6 +182,10 @@ namespace Cavemen
 		{
 			CMenuItem item = null;
 
+			// The highlight is cleared while the highlighted button is still in the list and its
+			// state change still reaches this menu, which resets highlightedIndex.
+			HighlightButton(-1);
+
 			for (int i = 0; i < orderedMenuItems.Count; ++i)
 			{
 				item = (CMenuItem)orderedMenuItems[i];
@@ -199,9 +203,6 @@ namespace Cavemen
 			// afterwards the items can no longer be reached.
 			menuItemCanvas.Clear();
 			orderedMenuItems.Clear();
-			// If a button was highlighted, HighlightButton reads it by index, so the stale index
-			// can fail once the list is empty.
-			HighlightButton(-1);
 			pressedMenuItem = null;
 		}
 		

@@ -1,3 +1,4 @@
+using System.Drawing;
 using Cavemen;
 using Xunit;
 
@@ -42,5 +43,33 @@ public class MenusRulesTests
 		Assert.Equal(2, first.CurrentLevel);
 		Assert.Equal(new CPlayerCampaignProgress[] { first, second }, profile.ActiveCampaigns);
 		Assert.Equal(0, second.CurrentArea);
+	}
+
+	[Fact]
+	public void MenusTakeAShorterListAClearedHighlightAndNoProgressItems()
+	{
+		Assert.True(GameRunner.RunUntil(new string[0], delegate
+		{
+			CMenu main = CMenuSystem.Instance.ActiveMenu;
+			if (!(main is CMainMenu))
+				return false;
+
+			// Play is highlighted on the main menu.
+			main.ClearMenuItems();
+			Assert.Null(main.GetButtonMenuItemAt(new Point(114, 73)));
+
+			CGenericListMenu list = CMenuSystem.Instance.GlobalMenuRegistry.GenericListMenuInstance;
+			list.Items = new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12" };
+			list.SetAsCurrentMenu();
+			list.ScrollDown(3);
+			list.Items = new string[] { "First", "Second" };
+			Assert.Equal("First", ((CTextButton)list.GetButtonMenuItemAt(new Point(40, 69))).Text);
+
+			CLoadingMenuConfig config = new CLoadingMenuConfig();
+			config.ProgressImagePosition = new CPoint(0, 0);
+			config.ProgressTextPosition = new CPoint(0, 0);
+			((CLoadingMenu)config.CreateMenu()).UpdateProgress(0.5f, "Loading");
+			return true;
+		}));
 	}
 }
