@@ -76,7 +76,7 @@ namespace Cavemen
 		
 		/// <summary>
 		/// Setting the size replaces both caches with new ones of that size and marks them for a
-		/// rebuild.
+		/// rebuild over the whole area.
 		/// </summary>
 		public Size Size
 		{
@@ -85,8 +85,10 @@ namespace Cavemen
 			{
 				size = value;
 				groundSurfaceCache = new BitSurface(value);
+				groundSurfaceCacheDirtyClip = new Rectangle(0, 0, size.Width, size.Height);
 				groundSurfaceCacheDirty = true;
 				waterSurfaceCache = new BitSurface(value);
+				waterSurfaceCacheDirtyClip = new Rectangle(0, 0, size.Width, size.Height);
 				waterSurfaceCacheDirty = true;
 			}
 		}

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using Cavemen;
 using Cavemen.Engine;
@@ -44,5 +45,20 @@ public class PlayRulesTests
 		game.IncrementCurrentLevel();
 		Assert.Equal(new int[] { 0, 0 }, new int[] { game.CampaignAreaIndex, game.CampaignLevelIndex });
 		Assert.True(game.CampaignCompleted);
+	}
+
+	[Fact]
+	public void GroundKeptWhenTheCollisionAreaGrows()
+	{
+		BitSurface floor = new BitSurface(new Size(8, 8));
+		floor.FillRect(new Rectangle(0, 0, 8, 8), true, BitSurface.SET);
+		CCollisionSystem collision = new CCollisionSystem(new Size(8, 8));
+		collision.AddGroundSurface(floor, Point.Empty, false);
+		collision.UpdateCache();
+		collision.AddGroundSurface(new BitSurface(new Size(2, 2)), Point.Empty, false);
+		collision.UpdateCache();
+
+		collision.Size = new Size(16, 16);
+		Assert.True(collision.ScanGroundSurface(new Rectangle(5, 5, 1, 1), true));
 	}
 }
