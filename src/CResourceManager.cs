@@ -696,7 +696,7 @@ namespace Cavemen
 				else
 				{
 					// add the palette bitmap to the resource cache
-					AddUniqueMenuBitmap(prefixFilename, resource.paletteEntry.PaletteBitmap);
+					AddUniqueBitmap(prefixFilename, resource.paletteEntry.PaletteBitmap);
 					levelResources.AddResource(fullpath, resource);
 				}
 			}
@@ -1281,8 +1281,8 @@ namespace Cavemen
 				}
 					
 		// The file is opened with FileMode.Open, which throws if the file is removed between the
-		// Exists check and the open.
-		return new FileStream(filename, FileMode.Open);
+		// Exists check and the open; read access is all that loading needs.
+		return new FileStream(filename, FileMode.Open, FileAccess.Read);
 			}
 		}
 
@@ -1332,7 +1332,7 @@ namespace Cavemen
 				}
 				// The whole file is read in one call. A single Read is relied on to fill the
 				// buffer, and its return value is not checked.
-				FileStream fs = new FileStream(filename, FileMode.Open);
+				FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 				byte[] bytesIn = new byte[fs.Length];
 				fs.Read(bytesIn, 0, bytesIn.Length);
 				fs.Close();

@@ -187,6 +187,7 @@ namespace Cavemen
 			else
 				g.DrawString(text, oFont, color, 1, 0);
 			g.Dispose();
+			oFont.Dispose();
 		}
 		#endregion
 	}

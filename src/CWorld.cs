@@ -856,7 +856,11 @@ namespace Cavemen
 			// Update cache
 	 		cameraRectCache = CGame.Instance.RenderSystem.Camera.Rectangle;
 			
-			if (backgroundLayer == null) return;
+			if (backgroundLayer == null)
+			{
+				WorldClipInfinite();
+				return;
+			}
 			
 			// Update positions.
 			int newBackgroundX = 0;

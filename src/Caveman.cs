@@ -722,9 +722,13 @@ namespace Cavemen
 				// The countdown uses a play-once info animation. When it reaches its end and
 				// pauses, the timer is cleared before the state change so this fires only once.
 				explodingTimerActive = false;
-				// The countdown has ended, so the explosion starts now; ExplodingEnterState also
+				// The countdown has ended, so the explosion starts now, unless the caveman has
+				// meanwhile started to drown, splat or exit, or is gone; ExplodingEnterState also
 				// clears the info sprite.
-				SetState(StateID.Exploding);
+				if (Array.IndexOf(VALID_ASSIGN_ABILITY_STATES[(int)Ability.Exploder & (int)Ability.IndexMask], currentState.ID) >= 0)
+				{
+					SetState(StateID.Exploding);
+				}
 			}
 
 			// Check if ability icon state

@@ -36,7 +36,7 @@ namespace Cavemen
 			config.DrowningAnimation = "DrowningAnimation.xml.txt";
 			config.ExitingAnimation = "ExitingAnimation.xml.txt";
 			config.ClimbLeftAnimation = "ClimbLeftAnimation.xml.txt";
-			config.ClimbRightAnimation = "ClimbLeftAnimation.xml.txt";
+			config.ClimbRightAnimation = "ClimbRightAnimation.xml.txt";
 			config.BurrowingLeftAnimation = "BurrowingLeftAnimation.xml.txt";
 			config.BurrowingRightAnimation = "BurrowingRightAnimation.xml.txt";
 			config.TunnelingLeftAnimation = "TunnelingLeftAnimation.xml.txt";

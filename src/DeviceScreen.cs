@@ -13,7 +13,7 @@ namespace Cavemen
 
         public const int DM_DISPLAYORIENTATION = 0x00800000;
         public const int DM_DISPLAYQUERYORIENTATION = 0x01000000;
-        public const int CDS_TEST = 0x00000004;
+        public const int CDS_TEST = 0x00000002;
         public const int CDS_RESET = 0x40000000;
 
         public const int DMDO_DEFAULT = 0;
