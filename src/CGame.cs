@@ -792,6 +792,8 @@ namespace Cavemen
 				// Unhooked first so that closing the form below does not cancel itself and call
 				// Terminate again.
 				form.Closing -= new CancelEventHandler(OnRenderWindowClosing);
+				form.GotFocus -= new EventHandler(OnRenderWindowGotFocus);
+				form.LostFocus -= new EventHandler(OnRenderWindowLostFocus);
 			}
 
 			// Only a form this class created is closed and disposed. An alternate target belongs
@@ -853,11 +855,14 @@ namespace Cavemen
 				levelDetails.LevelNumber = 1;
 				levelDetails.LevelAreaNumber = 1;
 			}
-			// CurrentLevel is set to true only when the player's saved position matches. It is
-			// never cleared here.
+			// CurrentLevel is true only when the player's saved position matches.
 			if (levelDetails.LevelNumber == this.CampaignLevelIndex + 1 && levelDetails.LevelAreaNumber == this.CampaignAreaIndex + 1)
 			{
 				levelDetails.CurrentLevel = true;
+			}
+			else
+			{
+				levelDetails.CurrentLevel = false;
 			}
 			levelDetails.LevelFilename = this.campaign.Areas[levelDetails.LevelAreaNumber - 1].Levels[levelDetails.LevelNumber - 1];
 		}

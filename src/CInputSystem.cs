@@ -206,6 +206,7 @@ namespace Cavemen
 			{
 				Deactivate();
 			}
+			InputSource = null;
 		}
 	}
 }

@@ -668,8 +668,8 @@ namespace Cavemen
 		}
 
 		/// <summary>
-		/// Floor on position and ceiling on size, so the screen rectangle fully covers the menu
-		/// rectangle and no dirty pixel is missed.
+		/// Floor on the left and top edges and ceiling on the right and bottom ones, so the screen
+		/// rectangle fully covers the menu rectangle and no dirty pixel is missed.
 		/// </summary>
 		public Rectangle MenuToScreen(Rectangle rect)
 		{
@@ -685,7 +685,7 @@ namespace Cavemen
 			c								*= viewport.Size.Width;
 			d								*= viewport.Size.Height;
 
-			Rectangle worldRect				= new Rectangle((int)Math.Floor(a), (int)Math.Floor(b), (int)Math.Ceiling(c), (int)Math.Ceiling(d));
+			Rectangle worldRect				= Rectangle.FromLTRB((int)Math.Floor(a), (int)Math.Floor(b), (int)Math.Ceiling(a + c), (int)Math.Ceiling(b + d));
 			return worldRect;
 		}
 

@@ -563,7 +563,7 @@ namespace Cavemen
 			if( ((int)corner&(int)Corner.VMiddle)>0 )
 				y+=((int)userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height)/2;
 			else if( ((int)corner&(int)Corner.VBottom)>0 )
-				y+=(int)userInterfaceMenuConfig.TopLeftMenuPos.Y-messageLabel.Size.Height;
+				y+=(int)userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height;
 
 			messageLabel.Position = new Point( x, y );
 

@@ -106,6 +106,10 @@ namespace Cavemen
                 saveCampaignDataArchiveFile = null;
             }
 
+            // Records that the main menu is the level-select origin. The Show methods for the
+            // replay level list and custom level list overwrite this value when they open.
+            CMenuSystem.Instance.LastLevelSelectMenu = CMenuSystem.LevelSelectMenu.MainMenu;
+
             // Returning from a custom level goes straight back to the custom level list, not the
             // main buttons. The flag is cleared first so the next activation shows the normal
             // menu.
@@ -156,9 +160,6 @@ namespace Cavemen
 
                 menuConfig.cPlay.SetState(CButtonMenuItem.State.Highlighted);
             }
-            // Records that the main menu is the level-select origin. The Show methods for the
-            // replay level list and custom level list overwrite this value when they open.
-            CMenuSystem.Instance.LastLevelSelectMenu = CMenuSystem.LevelSelectMenu.MainMenu;
 
             base.Activated();
         }

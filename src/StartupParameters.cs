@@ -77,10 +77,10 @@ namespace Cavemen {
     public void SaveToConfigFile(Stream stream) {
       XmlDocument doc   = new XmlDocument();
       XmlElement elem   = doc.CreateElement("Fullscreen");
-      elem.InnerText    = "true";
+      elem.InnerText    = Fullscreen ? "true" : "false";
 
       elem              = doc.CreateElement("Border");
-      elem.InnerText    = "true";
+      elem.InnerText    = Border ? "true" : "false";
 
       elem              = doc.CreateElement("ScreenSize");
       elem.InnerText    = (this.ScreenSize.Width).ToString()+"x"+(this.ScreenSize.Height).ToString();
