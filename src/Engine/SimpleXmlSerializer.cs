@@ -156,7 +156,8 @@ namespace Cavemen.Engine {
       if ( valueType == typeof( ulong ) ) { output.WriteString( ( (ulong)valueInstance ).ToString( numberFormat ) ); return; }
       if ( valueType == typeof( UIntPtr ) ) { output.WriteString( ( (UIntPtr)valueInstance ).ToString() ); return; }
 
-      // Otherwise serialize instance recursively
+      // Otherwise serialize instance recursively, if it has fields to write
+      if ( !valueType.IsArray && valueType.GetFields( BindingFlags.Public | BindingFlags.Instance ).Length == 0 ) { throw new NotSupportedException( "Type not supported: \"" + valueType.FullName + "\"" ); }
       Serialize( valueInstance, output );
     }
 
