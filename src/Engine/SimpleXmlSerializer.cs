@@ -44,7 +44,7 @@ namespace Cavemen.Engine {
     /// <param name="instance">The instance to be serialized into XML.</param>
     /// <param name="stream">The data stream used to output the XML.</param>
     static public void Serialize( object instance, Stream stream ) {
-      XmlTextWriter xmlOut = new XmlTextWriter( stream, Encoding.ASCII );
+      XmlTextWriter xmlOut = new XmlTextWriter( stream, new UTF8Encoding( false ) );
       xmlOut.Formatting = Formatting.None;
 
       Serialize( instance, xmlOut );
@@ -230,8 +230,8 @@ namespace Cavemen.Engine {
               // Step out of array element
               input.ReadEndElement();
             } else {
+              instanceArray.SetValue( input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) != null ? null : String.Empty, i );
               input.ReadStartElement( ARRAY_ITEM_ELEMENT_NAME );
-              instanceArray.SetValue( null, i );
             }
           }
         }
@@ -256,6 +256,9 @@ namespace Cavemen.Engine {
               if ( input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) == "true" ) {
                 field.SetValue( instance, null );
                 input.ReadStartElement( FIELD_ELEMENT_NAME );
+              } else if ( input.IsEmptyElement ) { // An empty string
+                field.SetValue( instance, String.Empty );
+                input.ReadStartElement( FIELD_ELEMENT_NAME );
               } else {
                 // Step into field and deserialize value
                 input.ReadStartElement( FIELD_ELEMENT_NAME );
@@ -267,6 +270,7 @@ namespace Cavemen.Engine {
             }
           }
         } else { // Handle a simple type (ex. String, Int32, Boolean, etc.)
+          if ( input.IsEmptyElement ) { input.Read(); return String.Empty; }
           input.ReadStartElement( TYPE_INSTANCE_ELEMENT_NAME );
           instance = DeserializeValue( instanceType, input );
         }
