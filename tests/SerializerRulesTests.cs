@@ -32,4 +32,51 @@ public class SerializerRulesTests
 		File.Delete(path);
 		Assert.Equal(new string[] { "", "first", "Höhle", "second" }, new string[] { loaded.ActiveCampaigns[0].Name, loaded.ActiveCampaigns[0].GUID, loaded.ActiveCampaigns[1].Name, loaded.ActiveCampaigns[1].GUID });
 	}
+
+	[Flags]
+	public enum Sides { None = 0, Left = 1, Right = 2 }
+
+	public struct Spot { public int X; public int Y; }
+
+	public class Named
+	{
+		public string Name;
+		public Named(string name) { Name = name; }
+	}
+
+	public class Holder
+	{
+		public object Boxed;
+		public object[] Items;
+		public string[] Texts;
+		public Sides Both;
+		public Sides Undefined;
+		public Spot At;
+		public Named Owner;
+	}
+
+	[Fact]
+	public void ValuesOfEveryKindRoundTrip()
+	{
+		Holder holder = new Holder();
+		holder.Boxed = 2.5;
+		holder.Items = new object[] { 3, "a", Sides.Left, "" };
+		holder.Texts = new string[] { "", null, "b" };
+		holder.Both = Sides.Left | Sides.Right;
+		holder.Undefined = (Sides)8;
+		holder.At.X = 4;
+		holder.At.Y = 5;
+		holder.Owner = new Named("Ugg");
+		MemoryStream stream = new MemoryStream();
+		SimpleXmlSerializer.Serialize(holder, stream);
+		stream.Position = 0;
+
+		Holder loaded = (Holder)SimpleXmlSerializer.Deserialize(stream);
+		Assert.Equal(2.5, loaded.Boxed);
+		Assert.Equal(holder.Items, loaded.Items);
+		Assert.Equal(holder.Texts, loaded.Texts);
+		Assert.Equal(new Sides[] { Sides.Left | Sides.Right, (Sides)8 }, new Sides[] { loaded.Both, loaded.Undefined });
+		Assert.Equal(new int[] { 4, 5 }, new int[] { loaded.At.X, loaded.At.Y });
+		Assert.Equal("Ugg", loaded.Owner.Name);
+	}
 }

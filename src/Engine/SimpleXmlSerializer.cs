@@ -76,7 +76,7 @@ namespace Cavemen.Engine {
 
       // Write out instance element open tag
       output.WriteStartElement( TYPE_INSTANCE_ELEMENT_NAME );
-      output.WriteAttributeString( TYPE_INSTANCE_NAME_ATTRIBUTE_NAME, instanceType.FullName );
+      output.WriteAttributeString( TYPE_INSTANCE_NAME_ATTRIBUTE_NAME, Type.GetType( instanceType.FullName ) == instanceType ? instanceType.FullName : instanceType.AssemblyQualifiedName );
 
       // Determine how to serialize the given object
       if ( instanceType.IsArray ) // Handle an array
@@ -85,7 +85,8 @@ namespace Cavemen.Engine {
         output.WriteAttributeString( ARRAY_FIELD_SIZE_ATTRIBUTE_NAME, instanceArray.Length.ToString( numberFormat ) );
         for ( int i = 0; i < instanceArray.Length; i++ ) {
           output.WriteStartElement( ARRAY_ITEM_ELEMENT_NAME );
-          SerializeValue( instanceArray.GetValue( i ), output );
+          object value = instanceArray.GetValue( i );
+          if ( value != null && value.GetType() != instanceType.GetElementType() ) { Serialize( value, output ); } else { SerializeValue( value, output ); }
           output.WriteEndElement();
         }
       } else {
@@ -107,7 +108,8 @@ namespace Cavemen.Engine {
             // Serialize the field
             output.WriteStartElement( FIELD_ELEMENT_NAME );
             output.WriteAttributeString( FIELD_NAME_ATTRIBUTE_NAME, field.Name );
-            SerializeValue( field.GetValue( instance ), output );
+            object value = field.GetValue( instance );
+            if ( value != null && value.GetType() != field.FieldType ) { Serialize( value, output ); } else { SerializeValue( value, output ); }
             output.WriteEndElement();
           }
         } else { // Handle a simple type (ex. String, Int32, Boolean, etc.)
@@ -242,7 +244,7 @@ namespace Cavemen.Engine {
         {
           // Create complex type instance
           ConstructorInfo instanceConstructor = instanceType.GetConstructor( noArguments );
-          instance = instanceConstructor.Invoke( null );
+          instance = instanceConstructor != null ? instanceConstructor.Invoke( null ) : System.Runtime.Serialization.FormatterServices.GetUninitializedObject( instanceType );
           if ( input.IsEmptyElement == false ) {
             // Advance past instance opening element
             input.ReadStartElement( TYPE_INSTANCE_ELEMENT_NAME );
@@ -304,6 +306,7 @@ namespace Cavemen.Engine {
             break;
           }
         }
+        if ( valueInstance == null ) { valueInstance = Enum.Parse( type, text ); }
       } else if ( valueInstanceType == typeof( string )) {
         valueInstance = input.ReadString();
       } else if ( valueInstanceType == typeof( int )) {
