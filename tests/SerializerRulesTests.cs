@@ -79,4 +79,27 @@ public class SerializerRulesTests
 		Assert.Equal(new int[] { 4, 5 }, new int[] { loaded.At.X, loaded.At.Y });
 		Assert.Equal("Ugg", loaded.Owner.Name);
 	}
+
+	[Fact]
+	public void NumbersWrittenUnderACommaCultureReadBack()
+	{
+		AppDomain domain = AppDomain.CreateDomain("Comma culture", null, AppDomain.CurrentDomain.SetupInformation);
+		try
+		{
+			domain.DoCallBack(WriteUnderCommaCulture);
+			Assert.Equal(1.5, SimpleXmlSerializer.Deserialize(new MemoryStream((byte[])domain.GetData("xml"))));
+		}
+		finally
+		{
+			AppDomain.Unload(domain);
+		}
+	}
+
+	static void WriteUnderCommaCulture()
+	{
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+		MemoryStream stream = new MemoryStream();
+		SimpleXmlSerializer.Serialize(1.5, stream);
+		AppDomain.CurrentDomain.SetData("xml", stream.ToArray());
+	}
 }

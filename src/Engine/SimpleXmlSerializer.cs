@@ -27,7 +27,7 @@ namespace Cavemen.Engine {
     static private Type[] noArguments = new Type[] { };
 
     // Default NumberFormat used for converting numeric types to XML strings and vice versa.
-    static private NumberFormatInfo numberFormat = NumberFormatInfo.CurrentInfo;
+    static private NumberFormatInfo numberFormat = NumberFormatInfo.InvariantInfo;
 
     /// <summary>
     /// Gets or sets the NumberFormatInfo used for converting string<->numeric types.
