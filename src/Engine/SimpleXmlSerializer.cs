@@ -59,8 +59,11 @@ namespace Cavemen.Engine {
     /// <param name="filename">The filename used to output the XML.</param>
     static public void Serialize( object instance, string filename ) {
       FileStream file = new FileStream( filename, FileMode.Create );
-      Serialize( instance, file );
-      file.Close();
+      try {
+        Serialize( instance, file );
+      } finally {
+        file.Close();
+      }
     }
 
     /// <summary>
@@ -70,7 +73,7 @@ namespace Cavemen.Engine {
     /// <param name="output">The writer used to output the XML.</param>
     static private void Serialize( object instance, XmlWriter output ) {
       // Handle null instance
-      if ( instance == null ) { output.WriteAttributeString( FIELD_NULL_ATTRIBUTE_NAME, "true" ); return; }
+      if ( instance == null ) { output.WriteStartElement( TYPE_INSTANCE_ELEMENT_NAME ); output.WriteAttributeString( FIELD_NULL_ATTRIBUTE_NAME, "true" ); output.WriteEndElement(); return; }
 
       Type instanceType = instance.GetType();
 
@@ -183,8 +186,12 @@ namespace Cavemen.Engine {
     /// <returns>A deserialized object.</returns>
     static public object Deserialize(string filename ) {
       FileStream file = new FileStream( filename, FileMode.Open, FileAccess.Read );
-      object ret = Deserialize( file );
-      file.Close();
+      object ret;
+      try {
+        ret = Deserialize( file );
+      } finally {
+        file.Close();
+      }
 
       return ret;
     }
