@@ -27,7 +27,7 @@ namespace Cavemen.Engine {
     static private Type[] noArguments = new Type[] { };
 
     // Default NumberFormat used for converting numeric types to XML strings and vice versa.
-    static private NumberFormatInfo numberFormat = NumberFormatInfo.CurrentInfo;
+    static private NumberFormatInfo numberFormat = NumberFormatInfo.InvariantInfo;
 
     /// <summary>
     /// Gets or sets the NumberFormatInfo used for converting string<->numeric types.
@@ -44,7 +44,7 @@ namespace Cavemen.Engine {
     /// <param name="instance">The instance to be serialized into XML.</param>
     /// <param name="stream">The data stream used to output the XML.</param>
     static public void Serialize( object instance, Stream stream ) {
-      XmlTextWriter xmlOut = new XmlTextWriter( stream, Encoding.ASCII );
+      XmlTextWriter xmlOut = new XmlTextWriter( stream, new UTF8Encoding( false ) );
       xmlOut.Formatting = Formatting.None;
 
       Serialize( instance, xmlOut );
@@ -59,8 +59,11 @@ namespace Cavemen.Engine {
     /// <param name="filename">The filename used to output the XML.</param>
     static public void Serialize( object instance, string filename ) {
       FileStream file = new FileStream( filename, FileMode.Create );
-      Serialize( instance, file );
-      file.Close();
+      try {
+        Serialize( instance, file );
+      } finally {
+        file.Close();
+      }
     }
 
     /// <summary>
@@ -70,13 +73,13 @@ namespace Cavemen.Engine {
     /// <param name="output">The writer used to output the XML.</param>
     static private void Serialize( object instance, XmlWriter output ) {
       // Handle null instance
-      if ( instance == null ) { output.WriteAttributeString( FIELD_NULL_ATTRIBUTE_NAME, "true" ); return; }
+      if ( instance == null ) { output.WriteStartElement( TYPE_INSTANCE_ELEMENT_NAME ); output.WriteAttributeString( FIELD_NULL_ATTRIBUTE_NAME, "true" ); output.WriteEndElement(); return; }
 
       Type instanceType = instance.GetType();
 
       // Write out instance element open tag
       output.WriteStartElement( TYPE_INSTANCE_ELEMENT_NAME );
-      output.WriteAttributeString( TYPE_INSTANCE_NAME_ATTRIBUTE_NAME, instanceType.FullName );
+      output.WriteAttributeString( TYPE_INSTANCE_NAME_ATTRIBUTE_NAME, Type.GetType( instanceType.FullName ) == instanceType ? instanceType.FullName : instanceType.AssemblyQualifiedName );
 
       // Determine how to serialize the given object
       if ( instanceType.IsArray ) // Handle an array
@@ -85,7 +88,8 @@ namespace Cavemen.Engine {
         output.WriteAttributeString( ARRAY_FIELD_SIZE_ATTRIBUTE_NAME, instanceArray.Length.ToString( numberFormat ) );
         for ( int i = 0; i < instanceArray.Length; i++ ) {
           output.WriteStartElement( ARRAY_ITEM_ELEMENT_NAME );
-          SerializeValue( instanceArray.GetValue( i ), output );
+          object value = instanceArray.GetValue( i );
+          if ( value != null && value.GetType() != instanceType.GetElementType() ) { Serialize( value, output ); } else { SerializeValue( value, output ); }
           output.WriteEndElement();
         }
       } else {
@@ -107,7 +111,8 @@ namespace Cavemen.Engine {
             // Serialize the field
             output.WriteStartElement( FIELD_ELEMENT_NAME );
             output.WriteAttributeString( FIELD_NAME_ATTRIBUTE_NAME, field.Name );
-            SerializeValue( field.GetValue( instance ), output );
+            object value = field.GetValue( instance );
+            if ( value != null && value.GetType() != field.FieldType ) { Serialize( value, output ); } else { SerializeValue( value, output ); }
             output.WriteEndElement();
           }
         } else { // Handle a simple type (ex. String, Int32, Boolean, etc.)
@@ -156,7 +161,8 @@ namespace Cavemen.Engine {
       if ( valueType == typeof( ulong ) ) { output.WriteString( ( (ulong)valueInstance ).ToString( numberFormat ) ); return; }
       if ( valueType == typeof( UIntPtr ) ) { output.WriteString( ( (UIntPtr)valueInstance ).ToString() ); return; }
 
-      // Otherwise serialize instance recursively
+      // Otherwise serialize instance recursively, if it has fields to write
+      if ( !valueType.IsArray && valueType.GetFields( BindingFlags.Public | BindingFlags.Instance ).Length == 0 ) { throw new NotSupportedException( "Type not supported: \"" + valueType.FullName + "\"" ); }
       Serialize( valueInstance, output );
     }
 
@@ -180,8 +186,12 @@ namespace Cavemen.Engine {
     /// <returns>A deserialized object.</returns>
     static public object Deserialize(string filename ) {
       FileStream file = new FileStream( filename, FileMode.Open, FileAccess.Read );
-      object ret = Deserialize( file );
-      file.Close();
+      object ret;
+      try {
+        ret = Deserialize( file );
+      } finally {
+        file.Close();
+      }
 
       return ret;
     }
@@ -229,8 +239,8 @@ namespace Cavemen.Engine {
               // Step out of array element
               input.ReadEndElement();
             } else {
+              instanceArray.SetValue( input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) != null ? null : String.Empty, i );
               input.ReadStartElement( ARRAY_ITEM_ELEMENT_NAME );
-              instanceArray.SetValue( null, i );
             }
           }
         }
@@ -241,7 +251,7 @@ namespace Cavemen.Engine {
         {
           // Create complex type instance
           ConstructorInfo instanceConstructor = instanceType.GetConstructor( noArguments );
-          instance = instanceConstructor.Invoke( null );
+          instance = instanceConstructor != null ? instanceConstructor.Invoke( null ) : System.Runtime.Serialization.FormatterServices.GetUninitializedObject( instanceType );
           if ( input.IsEmptyElement == false ) {
             // Advance past instance opening element
             input.ReadStartElement( TYPE_INSTANCE_ELEMENT_NAME );
@@ -255,6 +265,9 @@ namespace Cavemen.Engine {
               if ( input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) == "true" ) {
                 field.SetValue( instance, null );
                 input.ReadStartElement( FIELD_ELEMENT_NAME );
+              } else if ( input.IsEmptyElement ) { // An empty string
+                field.SetValue( instance, String.Empty );
+                input.ReadStartElement( FIELD_ELEMENT_NAME );
               } else {
                 // Step into field and deserialize value
                 input.ReadStartElement( FIELD_ELEMENT_NAME );
@@ -266,6 +279,7 @@ namespace Cavemen.Engine {
             }
           }
         } else { // Handle a simple type (ex. String, Int32, Boolean, etc.)
+          if ( input.IsEmptyElement ) { input.Read(); return String.Empty; }
           input.ReadStartElement( TYPE_INSTANCE_ELEMENT_NAME );
           instance = DeserializeValue( instanceType, input );
         }
@@ -299,6 +313,7 @@ namespace Cavemen.Engine {
             break;
           }
         }
+        if ( valueInstance == null ) { valueInstance = Enum.Parse( type, text ); }
       } else if ( valueInstanceType == typeof( string )) {
         valueInstance = input.ReadString();
       } else if ( valueInstanceType == typeof( int )) {
