@@ -254,7 +254,7 @@ namespace Cavemen.Engine
 			// frame is reached.
 			while(currentFrame < animationResource.KeyFrames.Length - 1 && over < dt)
 			{
-				if(timeToNextFrame < dt)
+				if(timeToNextFrame < dt - over)
 				{
 					currentFrame ++;
 					dtLeft = timeToNextFrame;
@@ -266,8 +266,8 @@ namespace Cavemen.Engine
 				}
 				else
 				{
-					dtLeft = dt;
-					over = dtLeft;
+					dtLeft = dt - over;
+					over = dt;
 					timeToNextFrame -= dtLeft;
 				}
 			}
@@ -277,7 +277,7 @@ namespace Cavemen.Engine
 			// this dt.
 			while(currentEvent < animationResource.Events.Length - 1 && over < dt)
 			{
-				if(timeToNextEvent < dt)
+				if(timeToNextEvent < dt - over)
 				{
 					currentEvent ++;
 					dtLeft = timeToNextEvent;
@@ -293,8 +293,8 @@ namespace Cavemen.Engine
 				}
 				else
 				{
-					dtLeft = dt;
-					over = dtLeft;
+					dtLeft = dt - over;
+					over = dt;
 					timeToNextEvent -= dtLeft;
 				}
 			}
@@ -314,24 +314,24 @@ namespace Cavemen.Engine
 		{
 			float over = 0.0f;
 			float dtLeft = 0.0f;
-			// Mirrors the forward pass but walks toward frame 0 using the gap to the previous
-			// frame's start.
+			// Mirrors the forward pass but walks toward frame 0, counting down each frame's own
+			// duration.
 			while(currentFrame > 0 && over < dt)
 			{
-				if(timeToNextFrame < dt)
+				if(timeToNextFrame < dt - over)
 				{
 					currentFrame --;
 					dtLeft = timeToNextFrame;
 					over += dtLeft;
 					if(currentFrame > 0)
 					{
-						timeToNextFrame = animationResource.KeyFrameTimes[currentFrame] - animationResource.KeyFrameTimes[currentFrame - 1];
+						timeToNextFrame = animationResource.KeyFrameTimes[currentFrame + 1] - animationResource.KeyFrameTimes[currentFrame];
 					}
 				}
 				else
 				{
-					dtLeft = dt;
-					over = dtLeft;
+					dtLeft = dt - over;
+					over = dt;
 					timeToNextFrame -= dtLeft;
 				}
 			}
@@ -339,7 +339,7 @@ namespace Cavemen.Engine
 			over = 0.0f;
 			while(currentEvent > 0 && over < dt)
 			{
-				if(timeToNextEvent < dt)
+				if(timeToNextEvent < dt - over)
 				{
 					currentEvent --;
 					dtLeft = timeToNextEvent;
@@ -355,8 +355,8 @@ namespace Cavemen.Engine
 				}
 				else
 				{
-					dtLeft = dt;
-					over = dtLeft;
+					dtLeft = dt - over;
+					over = dt;
 					timeToNextEvent -= dtLeft;
 				}
 			}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using Cavemen.Engine;
+using Xunit;
+
+public class EngineRulesTests
+{
+	/// <summary>An animation whose frames are the bitmaps added to frames, in order, played from its start.</summary>
+	static AnimationInstance Animation(float totalTime, float[] frameTimes, float[] eventTimes, AnimationDirection direction, ArrayList frames)
+	{
+		AnimationResource.AnimationResourceConfig config = new AnimationResource.AnimationResourceConfig();
+		config.TotalTime = totalTime;
+		config.KeyFrames = new string[frameTimes.Length];
+		config.KeyFrameTimes = frameTimes;
+		config.Events = new int[eventTimes.Length];
+		for (int i = 0; i < eventTimes.Length; i++)
+			config.Events[i] = i;
+		config.EventTimes = eventTimes;
+		AnimationInstance animation = new AnimationInstance();
+		animation.AnimationResource = new AnimationResource(config, delegate { CBitmap frame = new CBitmap(1, 1); frames.Add(frame); return frame; });
+		animation.Direction = direction;
+		animation.Play();
+		return animation;
+	}
+
+	[Fact]
+	public void ForwardAnimationShowsEachFrameAndRaisesEachEventOnlyOnceItsTimeIsReached()
+	{
+		ArrayList frames = new ArrayList();
+		ArrayList raised = new ArrayList();
+		AnimationEventHandler handler = delegate (int id) { raised.Add(id); };
+		AnimationInstance animation = Animation(4.0f, new float[] { 0.0f, 1.0f, 2.0f, 3.0f }, new float[] { 1.0f, 1.25f, 3.0f }, AnimationDirection.Forward, frames);
+		CBitmap frame;
+
+		animation.Update(1.125f, handler, out frame);	// time 1.125
+		Assert.Same(frames[1], frame);
+		Assert.Equal(new object[] { 0 }, raised.ToArray());
+		animation.Update(1.0f, handler, out frame);		// time 2.125
+		Assert.Same(frames[2], frame);
+		Assert.Equal(new object[] { 0, 1 }, raised.ToArray());
+	}
+
+	[Fact]
+	public void BackwardAnimationShowsEachFrameForItsOwnDurationAndRaisesEventsOnlyOnceReached()
+	{
+		ArrayList frames = new ArrayList();
+		ArrayList raised = new ArrayList();
+		AnimationEventHandler handler = delegate (int id) { raised.Add(id); };
+		// Frames 0 [0,0.5), 1 [0.5,2), 2 [2,4].
+		AnimationInstance animation = Animation(4.0f, new float[] { 0.0f, 0.5f, 2.0f }, new float[] { 1.0f, 2.75f, 3.0f }, AnimationDirection.Backward, frames);
+		CBitmap frame;
+
+		animation.Update(2.5f, handler, out frame);		// time 1.5
+		Assert.Same(frames[1], frame);
+		Assert.Equal(new object[] { 2, 1 }, raised.ToArray());
+		animation.Update(0.25f, handler, out frame);	// time 1.25
+		Assert.Same(frames[1], frame);
+		Assert.Equal(new object[] { 2, 1 }, raised.ToArray());
+		animation.Update(1.0f, handler, out frame);		// time 0.25
+		Assert.Same(frames[0], frame);
+		Assert.Equal(new object[] { 2, 1, 0 }, raised.ToArray());
+	}
+}
