@@ -64,4 +64,23 @@ public class EngineRulesTests
 		Assert.Same(frames[0], frame);
 		Assert.Equal(new object[] { 2, 1, 0 }, raised.ToArray());
 	}
+
+	[Fact]
+	public void BoxesSweepingAlongAnEdgeTheyTouchDoNotCollide()
+	{
+		BoundingBox caveman = new BoundingBox(new Point(0, 0), new Size(10, 10));
+		BoundingBox floor = new BoundingBox(new Point(-20, 10), new Size(100, 10));
+		BoundingBox wall = new BoundingBox(new Point(10, -20), new Size(10, 100));
+		float time;
+		BoundingBoxSide side;
+
+		// Walking on the floor, and falling beside the wall.
+		Assert.False(caveman.CollideWithBoxSweep(new Point(0, 0), new Point(5, 0), floor, out time, out side));
+		Assert.False(caveman.CollideWithBoxSweep(new Point(0, 0), new Point(0, 5), wall, out time, out side));
+		// Falling onto the floor, and walking into the wall.
+		Assert.True(caveman.CollideWithBoxSweep(new Point(0, 0), new Point(0, 5), floor, out time, out side));
+		Assert.Equal(0.0f, time);
+		Assert.True(caveman.CollideWithBoxSweep(new Point(0, 0), new Point(5, 0), wall, out time, out side));
+		Assert.Equal(0.0f, time);
+	}
 }

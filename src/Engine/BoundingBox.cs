@@ -464,10 +464,10 @@ namespace Cavemen.Engine
 			// xon a+b, xog c+d
 			// a > d == !(a <= d)
 			// b < c == !(b >= c)
-			if( xoMin.X < staticBoxMin.X && xoMax.X < staticBoxMin.X ||
-				xoMin.X > staticBoxMax.X && xoMax.X > staticBoxMax.X ||
-				xoMin.Y < staticBoxMin.Y && xoMax.Y < staticBoxMin.Y ||
-				xoMin.Y > staticBoxMax.Y && xoMax.Y > staticBoxMax.Y )
+			if( xoMin.X < staticBoxMin.X && xoMax.X <= staticBoxMin.X ||
+				xoMin.X >= staticBoxMax.X && xoMax.X > staticBoxMax.X ||
+				xoMin.Y < staticBoxMin.Y && xoMax.Y <= staticBoxMin.Y ||
+				xoMin.Y >= staticBoxMax.Y && xoMax.Y > staticBoxMax.Y )
 			{
 				return false;
 			}
