@@ -66,6 +66,17 @@ public class EngineRulesTests
 	}
 
 	[Fact]
+	public void ABoxCollidesWithTheBitSurfaceWhenOnlyItsBottomRowOverlaps()
+	{
+		BitSurface surface = new BitSurface(new Size(20, 20));
+		surface.FillRect(new Rectangle(5, 9, 1, 1), true, BitSurface.SET);
+		BitSurfaceCollisionDomain domain = new BitSurfaceCollisionDomain(surface);
+
+		Assert.True(domain.CollideWithBoundingBox(new BoundingBox(new Point(0, 0), new Size(10, 10))));
+		Assert.False(domain.CollideWithBoundingBox(new BoundingBox(new Point(0, 0), new Size(10, 9))));
+	}
+
+	[Fact]
 	public void BoxesSweepingAlongAnEdgeTheyTouchDoNotCollide()
 	{
 		BoundingBox caveman = new BoundingBox(new Point(0, 0), new Size(10, 10));

@@ -164,12 +164,12 @@ namespace Cavemen.Engine
 		{
 			Point start = boundingBox.Position;
 
-			// yEnd is the last row of the box, but the loop stops before it, so the bottom row is
-			// never tested. Each row is swept from the left edge to xEnd inclusive.
+			// yEnd is the last row of the box and is tested too. Each row is swept from the left
+			// edge to xEnd inclusive.
 			int yEnd = start.Y + boundingBox.Size.Height - 1;
 			int xEnd = start.X + boundingBox.Size.Width - 1;
 
-			for( int y = boundingBox.Position.Y; y < yEnd; y++ )
+			for( int y = boundingBox.Position.Y; y <= yEnd; y++ )
 			{
 				start.Y = y;
 				if( CollideWithHPointSweep( start, xEnd, out float time ) )
