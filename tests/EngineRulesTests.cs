@@ -77,6 +77,17 @@ public class EngineRulesTests
 	}
 
 	[Fact]
+	public void ThirtyTwoBitValuesAreWrittenWhole()
+	{
+		MemoryStream stream = new MemoryStream();
+		BitWriter writer = new BitWriter(stream);
+		writer.WriteBits(unchecked((int)0x80000001), 32);
+		writer.WriteBits(-2, 32);
+		writer.Flush();
+		Assert.Equal(new byte[] { 0x80, 0, 0, 1, 0xFF, 0xFF, 0xFF, 0xFE }, stream.ToArray());
+	}
+
+	[Fact]
 	public void BoxesSweepingAlongAnEdgeTheyTouchDoNotCollide()
 	{
 		BoundingBox caveman = new BoundingBox(new Point(0, 0), new Size(10, 10));

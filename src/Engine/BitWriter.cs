@@ -29,10 +29,10 @@ namespace Cavemen.Engine
 			int bitsToGo = numBits;
 			bool bit = false;
 			// Only the low numBits of intValue are written; higher bits are ignored.
-			int mask = 1 << (numBits - 1);
+			uint mask = 1u << (numBits - 1);
 			while(bitsToGo > 0)
 			{
-				bit = (intValue & mask) > 0;
+				bit = ((uint)intValue & mask) != 0;
 				mask >>= 1;
 				
 				bitsToGo--;
