@@ -105,4 +105,14 @@ public class EngineRulesTests
 		Assert.True(caveman.CollideWithBoxSweep(new Point(0, 0), new Point(5, 0), wall, out time, out side));
 		Assert.Equal(0.0f, time);
 	}
+
+	[Fact]
+	public void ABitmapThatFailsToLoadIsFinalizedQuietly()
+	{
+		Assert.ThrowsAny<ArgumentException>(delegate { new CBitmap(Path.Combine(Path.GetTempPath(), "no-such-bitmap.png")); });
+		// Its finalizer still runs, on the fields the failed constructor left unset; a finalizer
+		// that throws ends the game (the test host ignores it, so the finalizer is called here).
+		object unloaded = FormatterServices.GetUninitializedObject(typeof(CBitmap));
+		typeof(CBitmap).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unloaded, null);
+	}
 }

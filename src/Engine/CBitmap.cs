@@ -121,7 +121,7 @@ namespace Cavemen.Engine
 		/// Frees resources used by this object.
 		/// </summary>
 		~CBitmap() {
-			if(paletteEntry == null) {
+			if(paletteEntry == null && actualBitmap != null) {
 				actualBitmap.Dispose();
 			}
 		}
@@ -131,6 +131,7 @@ namespace Cavemen.Engine
 		/// </summary>
 		public void Dispose() {
 			bitmapDisposed = true;
+			imageAttributes.Dispose();
 			if(paletteEntry == null) {
 				actualBitmap.Dispose();
 			}
