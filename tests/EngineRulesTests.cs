@@ -115,4 +115,23 @@ public class EngineRulesTests
 		object unloaded = FormatterServices.GetUninitializedObject(typeof(CBitmap));
 		typeof(CBitmap).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unloaded, null);
 	}
+
+	[Fact]
+	public void DrawingAtAPointKeepsTheBitmapsTransparentColour()
+	{
+		CBitmap target = new CBitmap(4, 4);
+		CGraphics g = CGraphics.FromImage(target);
+		g.Clear(Color.White);
+		CBitmap image = new CBitmap(2, 2);
+		for (int x = 0; x < 2; x++)
+			for (int y = 0; y < 2; y++)
+				image.SetPixel(x, y, Color.Red);
+		image.SetPixel(1, 1, Color.Blue);
+		image.SetTransparentColor(Color.Red);
+		g.DrawImage(image, 1, 1);
+		g.Dispose();
+
+		Assert.Equal(Color.White.ToArgb(), target.GetPixel(1, 1).ToArgb());
+		Assert.Equal(Color.Blue.ToArgb(), target.GetPixel(2, 2).ToArgb());
+	}
 }

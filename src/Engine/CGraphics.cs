@@ -105,7 +105,7 @@ namespace Cavemen.Engine
 		/// <param name="dstY">The Y coordinate where the image will drawn.</param>
 		public void DrawImage(CBitmap image, int dstX, int dstY) {
 			if(image.paletteEntry == null) {
-				actualGraphics.DrawImage(image.actualBitmap, dstX, dstY);
+				actualGraphics.DrawImage(image.actualBitmap, new Rectangle(dstX, dstY, image.Width, image.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, image.imageAttributes);
 			} else {
 				CPaletteEntry pe = image.paletteEntry;
 				Rectangle rect = new Rectangle(dstX, dstY, pe.Extents.Width, pe.Extents.Height);
