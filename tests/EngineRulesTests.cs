@@ -134,4 +134,20 @@ public class EngineRulesTests
 		Assert.Equal(Color.White.ToArgb(), target.GetPixel(1, 1).ToArgb());
 		Assert.Equal(Color.Blue.ToArgb(), target.GetPixel(2, 2).ToArgb());
 	}
+
+	[Fact]
+	public void ReadingFilesFromAnArchiveLeavesTheArchiveClosed()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "engine-rules-archive");
+		string archive = folder + ".pak";
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(Path.Combine(folder, "a.txt"), "abc");
+		ArchiveUtility.Pack(folder, archive, "*", true);
+		ArchiveFile file = new ArchiveFile(archive);
+
+		Assert.Equal(3, file.OpenFile("a.txt").Length);
+		Assert.Equal(new byte[] { 97, 98, 99 }, file.GetFileData("a.txt"));
+		// Opening it for writing with no sharing fails while another stream holds it open.
+		new FileStream(archive, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+	}
 }

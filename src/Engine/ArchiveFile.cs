@@ -243,8 +243,9 @@ namespace Cavemen.Engine
                     stream.Position = BitConverter.GetBytes(fileInfoSize).Length + fileInfoSize + fileOffset;
                     byte[] data = new byte[fileSize];
                     stream.Read(data, 0, fileSize);
-                    // The stream is read-only over a private buffer; the file stream itself is
-                    // left for the finalizer.
+                    stream.Close();
+                    // The stream is read-only over a private buffer; the file stream is already
+                    // closed.
                     MemoryStream returnStream = new MemoryStream(data, 0, data.Length, false, true);
                     returnStream.Seek(0, SeekOrigin.Begin);
                     return returnStream;
@@ -273,6 +274,7 @@ namespace Cavemen.Engine
                     stream.Position = BitConverter.GetBytes(fileInfoSize).Length + fileInfoSize + fileOffset;
                     byte[] data = new byte[fileSize];
                     stream.Read(data, 0, fileSize);
+                    stream.Close();
                     return data;
                 }
             }
