@@ -150,4 +150,19 @@ public class EngineRulesTests
 		// Opening it for writing with no sharing fails while another stream holds it open.
 		new FileStream(archive, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 	}
+
+	[Fact]
+	public void CompressingIntoAStreamAppendsAfterWhatItHolds()
+	{
+		byte[] data = new byte[] { 1, 2, 3, 1, 2, 3, 1, 2, 3, 4 };
+		MemoryStream packed = new MemoryStream();
+		packed.Write(new byte[] { 7, 7, 7 }, 0, 3);
+		CompressionUtility.Compress(new MemoryStream(data), packed, 0);
+		Assert.Equal(packed.Length, packed.Position);
+
+		packed.Position = 3;
+		MemoryStream unpacked = new MemoryStream();
+		CompressionUtility.Decompress(packed, unpacked, -1);
+		Assert.Equal(data, unpacked.ToArray());
+	}
 }

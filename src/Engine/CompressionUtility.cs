@@ -147,8 +147,7 @@ namespace Cavemen.Engine
 			}
 
 			// Read in the bytes to compress.
-			byte[] input = new byte[numBytes];
-			inputStream.Read(input,0,numBytes);
+			byte[] input = new BinaryReader(inputStream).ReadBytes(numBytes);
 			
 			for(int i = 0; i < input.Length; i++)
 			{
@@ -200,8 +199,6 @@ namespace Cavemen.Engine
 			}
 
 			writer.Flush();
-
-			outputStream.Position = 0;
 		}
 
 		public static void Decompress(Stream inputStream, Stream outputStream, int numBytes)
