@@ -23,9 +23,8 @@ namespace Cavemen.Engine
 		{
 			int clearColorArgb = clearColor.ToArgb();
 			// Each pixel takes one bit, so the array holds Width*Height bits rounded up to whole
-			// bytes; for example 10x3 gives 30 bits and 4 bytes. The float product loses precision
-			// once Width*Height passes 2^24.
-			int byteCount = (int) Math.Ceiling((float)(bitmap.Width * bitmap.Height) / 8.0f);
+			// bytes; for example 10x3 gives 30 bits and 4 bytes.
+			int byteCount = (bitmap.Width * bitmap.Height + 7) / 8;
 			byte[] bitArray = new byte[byteCount];
 
 			// Individual byte to construct in the loop
@@ -839,8 +838,14 @@ namespace Cavemen.Engine
 		{
 			// FileMode.Create overwrites an existing file.
 			FileStream stream = new FileStream( filename, FileMode.Create );
-			BitSurface.Serialize( stream, instance );
-			stream.Close();
+			try
+			{
+				BitSurface.Serialize( stream, instance );
+			}
+			finally
+			{
+				stream.Close();
+			}
 		}
 
 		/// <summary>
@@ -860,7 +865,7 @@ namespace Cavemen.Engine
 			bitSurfaceSize.Height = reader.ReadInt32();
 
 			// Get the bit data
-			bitArray = reader.ReadBytes( (int) (Math.Ceiling((float) (bitSurfaceSize.Width * bitSurfaceSize.Height) / 8.0f ) ) );
+			bitArray = reader.ReadBytes( (bitSurfaceSize.Width * bitSurfaceSize.Height + 7) / 8 );
 
 			// Construct the instance
 			return new BitSurface( bitArray, bitSurfaceSize );
@@ -874,10 +879,14 @@ namespace Cavemen.Engine
 		public static BitSurface Deserialize( string filename )
 		{
 			FileStream stream = new FileStream( filename, FileMode.Open );
-			BitSurface surface = Deserialize( stream );
-			stream.Close();
-
-			return surface;
+			try
+			{
+				return Deserialize( stream );
+			}
+			finally
+			{
+				stream.Close();
+			}
 		}
 
 		#endregion
@@ -918,7 +927,7 @@ namespace Cavemen.Engine
 		/// Creates a bit surface of the given size with every bit clear
 		/// </summary>
 		public BitSurface( Size size )
-			: this( new byte[(int) Math.Ceiling( (float) (size.Width * size.Height) / 8.0f )], size )
+			: this( new byte[(size.Width * size.Height + 7) / 8], size )
 		{
 		}
 
