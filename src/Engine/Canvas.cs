@@ -18,12 +18,13 @@ namespace Cavemen.Engine
 		private ILayer2D[] layersArrayCache = null;
 
 		/// <summary>
-		/// Access the layers.
+		/// Access the layers.  The caller may change the list, so the cache is rebuilt on the next Draw.
 		/// </summary>
 		public ArrayList LayersRef
 		{
 			get
 			{
+				layersArrayCache = null;
 				return layers;
 			}
 		}

@@ -28,8 +28,7 @@ namespace Cavemen.Engine
 		{
 			get
 			{
-				// Changes made through this list bypass the cache reset, so a stale draw order can
-				// persist until another Canvas call.
+				// Taking the list resets the canvas's cache, so changes made through it are drawn.
 				return spriteCanvas.LayersRef;
 			}
 		}
