@@ -124,7 +124,7 @@ namespace Cavemen.Engine
 				offset = dataBlockOffset + dataBlockSize;
 			}
 
-			return base.Seek(offset, origin);
+			return base.Seek(offset, origin) - dataBlockOffset;
 		}
 
 		/// <summary>
