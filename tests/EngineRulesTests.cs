@@ -165,4 +165,18 @@ public class EngineRulesTests
 		CompressionUtility.Decompress(packed, unpacked, -1);
 		Assert.Equal(data, unpacked.ToArray());
 	}
+
+	[Fact]
+	public void AnArchivedFileStreamReadsFromItsOwnBlock()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "engine-rules-block.bin");
+		File.WriteAllText(path, "0123456789");
+		ConstructorInfo create = typeof(ArchivedFileStream).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance)[0];
+		using (Stream stream = (Stream)create.Invoke(new object[] { path, "block", 3, 4 }))
+		{
+			Assert.Equal((int)'3', stream.ReadByte());
+			stream.Position = 2;
+			Assert.Equal((int)'5', stream.ReadByte());
+		}
+	}
 }

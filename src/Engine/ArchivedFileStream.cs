@@ -52,7 +52,7 @@ namespace Cavemen.Engine
 					throw new ArgumentOutOfRangeException("Position (" + value + ") is negative!");
 				}
 
-				base.Position = value + dataBlockOffset;
+				Seek(value, SeekOrigin.Begin);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Cavemen.Engine
 			this.dataBlockSize = dataBlockSize;
 
 			// Starts reading at the first byte of the packed file, so position 0 maps here.
-			base.Position = dataBlockOffset;
+			Seek(0, SeekOrigin.Begin);
 		}
 
 		public override IAsyncResult BeginRead(byte[] array, int offset, int numBytes, AsyncCallback userCallback, object stateObject)
