@@ -77,6 +77,18 @@ public class EngineRulesTests
 	}
 
 	[Fact]
+	public void APointOffTheBitSurfaceNeverCollides()
+	{
+		BitSurface surface = new BitSurface(new Size(8, 2));
+		surface.FillRect(new Rectangle(0, 1, 1, 1), true, BitSurface.SET);
+		BitSurfaceCollisionDomain domain = new BitSurfaceCollisionDomain(surface);
+
+		Assert.True(domain.CollideWithPoint(new Point(0, 1)));
+		Assert.False(domain.CollideWithPoint(new Point(8, 0)));
+		Assert.False(domain.CollideWithPoint(new Point(0, 5)));
+	}
+
+	[Fact]
 	public void ThirtyTwoBitValuesAreWrittenWhole()
 	{
 		MemoryStream stream = new MemoryStream();

@@ -39,16 +39,14 @@ namespace Cavemen.Engine
 		/// <returns>True if the point collided with the surface, false otherwise</returns>
 		public bool CollideWithPoint( Point point )
 		{
-			// In both cases the value of the surface at the given point is returned
+			// A point on the surface collides where its bit is set; a point off it never does
 			if( bitSurface.IsOnSurface( point ) == true )
 			{
-				// Both branches index the surface. An off-surface point is passed to GetBit
-				// without a check, so its result depends on how the index lands in the array.
 				return bitSurface[point];
 			}
 			else
 			{
-				return bitSurface[point];
+				return false;
 			}
 		}
 
