@@ -39,16 +39,14 @@ namespace Cavemen.Engine
 		/// <returns>True if the point collided with the surface, false otherwise</returns>
 		public bool CollideWithPoint( Point point )
 		{
-			// In both cases the value of the surface at the given point is returned
+			// A point on the surface collides where its bit is set; a point off it never does
 			if( bitSurface.IsOnSurface( point ) == true )
 			{
-				// Both branches index the surface. An off-surface point is passed to GetBit
-				// without a check, so its result depends on how the index lands in the array.
 				return bitSurface[point];
 			}
 			else
 			{
-				return bitSurface[point];
+				return false;
 			}
 		}
 
@@ -164,12 +162,12 @@ namespace Cavemen.Engine
 		{
 			Point start = boundingBox.Position;
 
-			// yEnd is the last row of the box, but the loop stops before it, so the bottom row is
-			// never tested. Each row is swept from the left edge to xEnd inclusive.
+			// yEnd is the last row of the box and is tested too. Each row is swept from the left
+			// edge to xEnd inclusive.
 			int yEnd = start.Y + boundingBox.Size.Height - 1;
 			int xEnd = start.X + boundingBox.Size.Width - 1;
 
-			for( int y = boundingBox.Position.Y; y < yEnd; y++ )
+			for( int y = boundingBox.Position.Y; y <= yEnd; y++ )
 			{
 				start.Y = y;
 				if( CollideWithHPointSweep( start, xEnd, out float time ) )
