@@ -878,7 +878,7 @@ namespace Cavemen.Engine
 		/// <returns>BitSurface instance, if the deserialization was successful.  If the input stream was invalid, this method will likely throw an exception.</returns>
 		public static BitSurface Deserialize( string filename )
 		{
-			FileStream stream = new FileStream( filename, FileMode.Open );
+			FileStream stream = new FileStream( filename, FileMode.Open, FileAccess.Read );
 			try
 			{
 				return Deserialize( stream );
