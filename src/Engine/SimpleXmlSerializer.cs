@@ -239,7 +239,7 @@ namespace Cavemen.Engine {
               // Step out of array element
               input.ReadEndElement();
             } else {
-              instanceArray.SetValue( input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) != null ? null : String.Empty, i );
+              instanceArray.SetValue( instanceElementType == typeof( string ) && input.GetAttribute( FIELD_NULL_ATTRIBUTE_NAME ) == null ? String.Empty : null, i );
               input.ReadStartElement( ARRAY_ITEM_ELEMENT_NAME );
             }
           }
