@@ -36,9 +36,9 @@ namespace Cavemen
 		{
 			base.Activated();
 		}
-		internal override void Deactiveated()
+		internal override void Deactivated()
 		{
-			base.Deactiveated();
+			base.Deactivated();
 		}
 
 		// Methods to handle CButtonMenuItem events

@@ -106,14 +106,14 @@ namespace Cavemen
 			base.Activated();
 		}
 
-		internal override void Deactiveated()
+		internal override void Deactivated()
 		{
 			// These flags are cleared so that the next visit plays the intro again unless skip is
 			// set anew.
 			playedIntroSlideshow = false;
 			skipIntroSlideshow = false;
 
-			base.Deactiveated();
+			base.Deactivated();
 		}
 
 		private void OnPlayPressed(CButtonMenuItem item)

@@ -430,8 +430,8 @@ namespace Cavemen {
             base.Activated();
         }
 
-        internal override void Deactiveated() {
-            base.Deactiveated();
+        internal override void Deactivated() {
+            base.Deactivated();
         }
 
         private void OnReplayPressed(CButtonMenuItem item) {

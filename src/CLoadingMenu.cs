@@ -134,8 +134,8 @@ namespace Cavemen {
             base.Activated();
         }
 
-        internal override void Deactiveated() {
-            base.Deactiveated();
+        internal override void Deactivated() {
+            base.Deactivated();
         }
     }
 }

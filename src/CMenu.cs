@@ -366,7 +366,7 @@ namespace Cavemen
 			// down arrives.
 			mouseDownEventOccurred	= false;
         }
-		internal virtual void Deactiveated()
+		internal virtual void Deactivated()
 		{
             isActive    = false;
         }

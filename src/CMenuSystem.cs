@@ -56,7 +56,7 @@ namespace Cavemen
 
 			if (activeMenu != null)
 			{
-				this.activeMenu.Deactiveated();
+				this.activeMenu.Deactivated();
 				this.menuSystemCanvas.RemoveLayer(activeMenu);
 			}
 
@@ -88,7 +88,7 @@ namespace Cavemen
 
 			if (activeUserInterfaceMenu != null)
 			{
-				this.activeUserInterfaceMenu.Deactiveated();
+				this.activeUserInterfaceMenu.Deactivated();
 				this.menuSystemCanvas.RemoveLayer(activeUserInterfaceMenu);
 			}
 

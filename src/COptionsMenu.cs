@@ -26,9 +26,9 @@ namespace Cavemen
             base.Activated();
         }
 
-        internal override void Deactiveated()
+        internal override void Deactivated()
         {
-            base.Deactiveated();
+            base.Deactivated();
         }
 
         private void Init()

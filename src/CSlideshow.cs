@@ -134,9 +134,9 @@ namespace Cavemen
             this.currentState = State.None;
         }
 
-        internal override void Deactiveated()
+        internal override void Deactivated()
         {
-            base.Deactiveated();
+            base.Deactivated();
         }
 
         private void Init()

@@ -797,7 +797,7 @@ namespace Cavemen
 		//------------------------------------------------------------------------
 		// When the In Game Menu dormant, menu screen animation starts.
 		//------------------------------------------------------------------------
-		internal override void Deactiveated()
+		internal override void Deactivated()
 		{
 		}
 		

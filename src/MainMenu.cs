@@ -164,9 +164,9 @@ namespace Cavemen
             base.Activated();
         }
 
-        internal override void Deactiveated()
+        internal override void Deactivated()
         {
-            base.Deactiveated();
+            base.Deactivated();
         }
 
         private void OnPlayPressed(CButtonMenuItem item)
