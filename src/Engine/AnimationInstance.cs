@@ -230,7 +230,7 @@ namespace Cavemen.Engine
 							Play();
 							loopedLastUpdate = true;
 						}
-						else // mode == AnimationMode.PingPong ( backward->forward, forward->backward )
+						else // mode == AnimationMode.Bounce ( backward->forward, forward->backward )
 						{
 							direction = (direction == AnimationDirection.Forward ? AnimationDirection.Backward : AnimationDirection.Forward);
 							Reset();

@@ -175,12 +175,12 @@ namespace Cavemen.Engine
             while(index < fileBlockSize)
             {
                 // read in the file name size
-                int fileSize = BitConverter.ToInt32(data, index);
-                index += BitConverter.GetBytes(fileSize).Length;
+                int nameLength = BitConverter.ToInt32(data, index);
+                index += BitConverter.GetBytes(nameLength).Length;
                 
                 // read in the file name
-                string filename = new ASCIIEncoding().GetString(data, index, fileSize);
-                index += fileSize;
+                string filename = new ASCIIEncoding().GetString(data, index, nameLength);
+                index += nameLength;
                 
                 // read in the size of the file
                 int numBytes = BitConverter.ToInt32(data, index);

@@ -28,7 +28,7 @@ namespace Cavemen.Engine
 			byte[] bitArray = new byte[byteCount];
 
 			// Individual byte to construct in the loop
-			byte randomByte = 0;
+			byte currentByte = 0;
 			// The mask that selects the location in the given byte to write the next bit
 			byte bitMask = (byte) 0x80;
 			// Bits are packed row-major with the most significant bit first, the same layout
@@ -43,15 +43,15 @@ namespace Cavemen.Engine
 					// another alpha becomes a one bit.
 					if( bitmap.GetPixel( x, y ).ToArgb() != clearColorArgb )
 					{
-						randomByte |= bitMask;
+						currentByte |= bitMask;
 					}
 
 					// The mask has reached the lowest bit, so the byte is full: store it and
 					// restart at 0x80 for the next pixel.
 					if( bitMask == 0x01 )
 					{
-						bitArray[arrayIndex++] = randomByte;
-						randomByte = 0;
+						bitArray[arrayIndex++] = currentByte;
+						currentByte = 0;
 						bitMask = (byte) 0x80;
 					}
 					else
@@ -61,13 +61,13 @@ namespace Cavemen.Engine
 				}
 			}
 
-			// If we have a trailing randomByte, put it in at the end
+			// If we have a trailing currentByte, put it in at the end
 			if( arrayIndex < bitArray.Length )
 			{
 				// When Width*Height is not a multiple of 8 the last byte is only partly filled and
 				// never reaches the 0x01 flush above, so it is written here. Its unused low bits
 				// stay zero.
-				bitArray[arrayIndex] = randomByte;
+				bitArray[arrayIndex] = currentByte;
 			}
 
 			return bitArray;
@@ -371,11 +371,11 @@ namespace Cavemen.Engine
 			}
 
 			// Send notifications that the clip region was updated
-			if( d != null )
+			if( modifiedHandlers != null )
 			{
 				// Listeners get only the rectangle that was touched, as a width and height derived
 				// from the inclusive bounds.
-				d( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
+				modifiedHandlers( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
 			}
 
 			return true;
@@ -423,9 +423,9 @@ namespace Cavemen.Engine
 			}
 
             // Send notifications that the clip region was updated
-			if( d != null )
+			if( modifiedHandlers != null )
 			{
-				d( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
+				modifiedHandlers( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
 			}
 
 			return true;
@@ -461,9 +461,9 @@ namespace Cavemen.Engine
 			}
 
             // Send notifications that the clip region was updated
-			if( d != null )
+			if( modifiedHandlers != null )
 			{
-				d( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
+				modifiedHandlers( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
 			}
 
 			return true;
@@ -490,10 +490,10 @@ namespace Cavemen.Engine
 			}
 
 			// Notify
-			if( d != null )
+			if( modifiedHandlers != null )
 			{
 				// The whole surface is reported as modified.
-				d( this, new Rectangle( 0, 0, size.Width, size.Height ) );
+				modifiedHandlers( this, new Rectangle( 0, 0, size.Width, size.Height ) );
 			}
 		}
 
@@ -541,9 +541,9 @@ namespace Cavemen.Engine
 			}
 
             // Send notifications that the clip region was updated
-			if( d != null )
+			if( modifiedHandlers != null )
 			{
-				d( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
+				modifiedHandlers( this, new Rectangle( min.X, min.Y, max.X - min.X + 1, max.Y - min.Y + 1 ) );
 			}
 
 			return true;
@@ -899,9 +899,9 @@ namespace Cavemen.Engine
 		public delegate void ModifiedHandler( BitSurface source, Rectangle clip );
 		/// <summary>
 		/// The handlers are kept in this field, not in a field-like event, so the operations above
-		/// can raise them by calling d directly.
+		/// can raise them by calling modifiedHandlers directly.
 		/// </summary>
-		private ModifiedHandler d = null;
+		private ModifiedHandler modifiedHandlers = null;
 		
 		/// <summary>
 		/// Event that is fired whenever the source BitSurface instance is modifed
@@ -913,13 +913,13 @@ namespace Cavemen.Engine
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				d += value;
+				modifiedHandlers += value;
 			}			
 			
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				d -= value;
+				modifiedHandlers -= value;
 			}
 		}
 
