@@ -533,15 +533,15 @@ namespace Cavemen
 		public bool ScanInteractiveObjectSurfaces(Rectangle rect, bool targetBit)
 		{
 			InteractiveObject currentObject = null;
-			Rectangle worldRect = rect;
+			Rectangle localRect = rect;
 			for (int i = 0; i < interactiveObjectList.Count; i++)
 			{
 				currentObject = interactiveObjectList[i] as InteractiveObject;
 				// The rectangle is moved into each object's local coordinates before scanning its
 				// obstacle surface.
-				worldRect.X = rect.X - currentObject.Position.X;
-				worldRect.Y = rect.Y - currentObject.Position.Y;
-				if (currentObject.ObstacleSurface != null && currentObject.ObstacleSurface.ScanSurface(worldRect, targetBit))
+				localRect.X = rect.X - currentObject.Position.X;
+				localRect.Y = rect.Y - currentObject.Position.Y;
+				if (currentObject.ObstacleSurface != null && currentObject.ObstacleSurface.ScanSurface(localRect, targetBit))
 					return true;
 			}
 			

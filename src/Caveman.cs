@@ -394,7 +394,7 @@ namespace Cavemen
 		private CavemanConfig cavemanConfig = null;
 
 		/// <summary>
-		///  Gets the active ability or CAVEMAN_ABILITY_NONE if none.
+		///  Gets the active ability or Ability.None if none.
 		/// </summary>
 		private Ability activeAbility = Ability.None;
 
@@ -435,43 +435,43 @@ namespace Cavemen
 			set
 			{
 				// Update collision measurements relative to caves.
-				int col0 = value.X - this.Position.X;
+				int deltaX = value.X - this.Position.X;
 
 				// Only the size of the move matters for shrinking the cached distances, so the
 				// delta is made non-negative.
-				if (col0 < 0)
+				if (deltaX < 0)
 				{
-					col0 *= -1;
+					deltaX *= -1;
 				}
 
 				// Vertical delta, made non-negative the same way as the horizontal one.
-				int col1 = value.Y - this.Position.Y;
+				int deltaY = value.Y - this.Position.Y;
 
-				if (col1 < 0)
+				if (deltaY < 0)
 				{
-					col1 *= -1;
+					deltaY *= -1;
 				}
 
 				// Moving by d pixels can bring an object at most d pixels closer. Each cached
 				// distance is therefore reduced by d and floored at 0. Example: closestDistCaveX
 				// 10 with a 3-pixel step gives 7. A step of 12 gives 0, not -2.
-				if (col0 > 0)
+				if (deltaX > 0)
 				{
 					// The same conservative reduction applies to the IO, cave and caveman caches,
 					// so none of them overstates the clearance after a move.
-					closestDistIOX = Math.Max(0, closestDistIOX - col0);
-					closestDistCaveX = Math.Max(0, closestDistCaveX - col0);
-					closestDistCavemanX = Math.Max(0, closestDistCavemanX - col0);
+					closestDistIOX = Math.Max(0, closestDistIOX - deltaX);
+					closestDistCaveX = Math.Max(0, closestDistCaveX - deltaX);
+					closestDistCavemanX = Math.Max(0, closestDistCavemanX - deltaX);
 				}
 
 				// The vertical caches shrink by the vertical delta only, independently of the
 				// horizontal ones.
-				if (col1 > 0)
+				if (deltaY > 0)
 				{
 					// Floored at 0, matching the horizontal caches.
-					closestDistIOY = Math.Max(0, closestDistIOY - col1);
-					closestDistCaveY = Math.Max(0, closestDistCaveY - col1);
-					closestDistCavemanY = Math.Max(0, closestDistCavemanY - col1);
+					closestDistIOY = Math.Max(0, closestDistIOY - deltaY);
+					closestDistCaveY = Math.Max(0, closestDistCaveY - deltaY);
+					closestDistCavemanY = Math.Max(0, closestDistCavemanY - deltaY);
 				}
 
 				// Update bouding box
@@ -752,7 +752,7 @@ namespace Cavemen
 		///  Assigns an ability to this caveman.
 		/// </summary>
 		/// <param name="ability">Ability to assign to this caveman; can be 
-		/// CAVEMAN_ABILITY_NONE to erase the active ability.</param>
+		/// Ability.None to erase the active ability.</param>
 		/// <returns>true if the ability was assigned, false otherwise.</returns>
 		public bool AssignAbility(Ability ability)
 		{
@@ -1465,7 +1465,7 @@ namespace Cavemen
 			thisCaveman.diggingDepthRemaining = thisCaveman.cavemanConfig.BurrowingMaxDepth;
 
 			// Check to see if dig depth is counted
-			if ((double)thisCaveman.diggingDepthRemaining <= 0)
+			if (thisCaveman.diggingDepthRemaining <= 0)
 			{
 				// Int32.MaxValue acts as "unlimited". Decrementing it by 1 per step will not reach
 				// 0 in practice.
@@ -2010,7 +2010,7 @@ namespace Cavemen
 			thisCaveman.diggingDepthRemaining = thisCaveman.cavemanConfig.DiggingMaxDepth;
 
 			// See if we have infinite dig depth
-			if ((double)thisCaveman.diggingDepthRemaining <= 0)
+			if (thisCaveman.diggingDepthRemaining <= 0)
 			{
 				// The same "unlimited" value as burrowing and tunneling.
 				thisCaveman.diggingDepthRemaining = Int32.MaxValue;
@@ -3843,7 +3843,7 @@ namespace Cavemen
 			thisCaveman.diggingDepthRemaining = thisCaveman.cavemanConfig.TunnelingMaxDepth;
 
 			// Check to see if dig depth is counted
-			if ((double)thisCaveman.diggingDepthRemaining <= 0)
+			if (thisCaveman.diggingDepthRemaining <= 0)
 			{
 				// The same "unlimited" value as for digging and burrowing.
 				thisCaveman.diggingDepthRemaining = Int32.MaxValue;
@@ -3877,7 +3877,7 @@ namespace Cavemen
 				thisCaveman.fractionalMovementDistance = 0;
 
 				// Determine if there's anything to dig on this tunnel attempt.
-				Rectangle digStatus = new Rectangle(
+				Rectangle digCheckRegion = new Rectangle(
 					thisCaveman.Position.X + thisCaveman.Size.Width,
 					thisCaveman.Position.Y,
 					1,
@@ -3888,13 +3888,13 @@ namespace Cavemen
 				if (thisCaveman.burrowingDirection == -1)
 				{
 					// For the left direction, the column just left of the caveman.
-					digStatus.X = thisCaveman.Position.X - 1;
+					digCheckRegion.X = thisCaveman.Position.X - 1;
 				}
 
 				// Check for clear state
 				if (CWorld.Instance.DirtCollisionSurface == null ||
 					CWorld.Instance.DirtCollisionSurface.ScanSurface(
-					digStatus, true) == false)
+					digCheckRegion, true) == false)
 				{
 					// Time to go
 					thisCaveman.activeAbility = Ability.None;
@@ -4378,13 +4378,13 @@ namespace Cavemen
 			if (obstacle.CavemanState == StateID.Throwing)
 			{
 				// Compare points that are dead on
-				int centre0 = thisCaveman.Position.X + (thisCaveman.Size.Width / 2);
+				int walkerCentreX = thisCaveman.Position.X + (thisCaveman.Size.Width / 2);
 				// Centre X of the thrower.
-				int centre1 = obstacle.Position.X + (obstacle.Size.Width / 2);
+				int throwerCentreX = obstacle.Position.X + (obstacle.Size.Width / 2);
 
 				// Only a walker whose centre lies within one pixel of the thrower's centre is
 				// picked up. That is a 3-pixel window.
-				if (centre0 >= centre1 - 1 && centre0 <= centre1 + 1)
+				if (walkerCentreX >= throwerCentreX - 1 && walkerCentreX <= throwerCentreX + 1)
 				{
 					// Test for hitting us i.e. being in the zone for being hit.
 					continueCollision = false;
@@ -4410,13 +4410,13 @@ namespace Cavemen
 		{
 			// Check for player exiting state
 			// Get the middle point of caveman
-			int cm = thisCaveman.Position.X + (thisCaveman.Size.Width / 2);
+			int cavemanCentreX = thisCaveman.Position.X + (thisCaveman.Size.Width / 2);
 
 			// Get the centre of the cave
-			int cc = cave.Position.X + (cave.Size.Width / 2);
+			int caveCentreX = cave.Position.X + (cave.Size.Width / 2);
 
 			// Compare points that are dead on
-			if (cm >= cc - 1 && cm <= cc + 1)
+			if (cavemanCentreX >= caveCentreX - 1 && cavemanCentreX <= caveCentreX + 1)
 			{
 				// Hit the cave dead on.
 
@@ -4929,12 +4929,12 @@ namespace Cavemen
 			{
 				// Get deltas and compute real position from the element
 				Point curPos = Position;
-				Point curGroundPos = WaterCollisionPoint;
+				Point curWaterPos = WaterCollisionPoint;
 
 				// Get difference
 				Point delta = new Point(
-					curPos.X - curGroundPos.X,
-					curPos.Y - curGroundPos.Y
+					curPos.X - curWaterPos.X,
+					curPos.Y - curWaterPos.Y
 					);
 
 				// Set position with new ground info

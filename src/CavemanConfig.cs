@@ -890,7 +890,7 @@ namespace Cavemen
 
 			// Clearing Colour
 			System.Drawing.Color transparencyColor = cDirtTransparencyColor;
-			bool useGotTransparencyColor = false;
+			bool detectTransparencyColor = false;
 			// A configured color overrides the start value. Clear bitmaps are loaded only if that
 			// color equals the cached one, or if the next step allows detection.
 			if(DirtTransparencyColor != null)
@@ -903,7 +903,7 @@ namespace Cavemen
 			if(DirtTransparencyColor != null && cExplodingClearDataBitmaps == null && cDiggingClearDataBitmaps == null && cBurrowingLeftClearDataBitmaps == null 
 				&& cBurrowingRightClearDataBitmaps == null && cTunnelingLeftClearDataBitmaps == null && cTunnelingRightClearDataBitmaps == null)
 			{
-				useGotTransparencyColor = true;
+				detectTransparencyColor = true;
 				// Adopting the configured color here makes the equality test below pass for the
 				// first group that loads bitmaps.
 				cDirtTransparencyColor = DirtTransparencyColor;
@@ -924,7 +924,7 @@ namespace Cavemen
 					// When the configured color differs from the cached one and this is not the
 					// first load, bitmap loading is skipped. The array then keeps null slots while
 					// the collision surfaces are still loaded.
-					if(useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+					if(detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 					{
 						for(int i = 0; i < ExplodingClearDataBitmapsCache.Length; i++)
 						{
@@ -935,9 +935,9 @@ namespace Cavemen
 						}
 
 						// Use the bitmaps to determine the dirt level transparency color
-						if(useGotTransparencyColor)
+						if(detectTransparencyColor)
 						{
-							useGotTransparencyColor = false;
+							detectTransparencyColor = false;
 							// The first group to load bitmaps fixes the dirt transparency color
 							// from the center pixel of its first bitmap. For example, a 32x20
 							// bitmap is sampled at (16,10). This needs at least one name in the
@@ -968,7 +968,7 @@ namespace Cavemen
 					{
 						// Same rule as the exploding group. Bitmaps load only on the first
 						// detection pass or while the color is unchanged.
-						if(useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+						if(detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 						{
 							for(int i = 0; i < DiggingClearDataBitmapsCache.Length; i++)
 							{
@@ -977,12 +977,12 @@ namespace Cavemen
 							}
 
 							// Use the bitmaps to determine the dirt level transparency color
-							if(useGotTransparencyColor)
+							if(detectTransparencyColor)
 							{
 								// The flag is cleared right after detection, so at most one group
 								// per call decides the color. The exploding group always has the
 								// first chance.
-								useGotTransparencyColor = false;
+								detectTransparencyColor = false;
 								transparencyColor = cDirtTransparencyColor = cDiggingClearDataBitmaps[0].GetPixel(cDiggingClearDataBitmaps[0].Width / 2, cDiggingClearDataBitmaps[0].Height / 2);
 								DirtTransparencyColor = cDirtTransparencyColor;
 							}
@@ -1005,7 +1005,7 @@ namespace Cavemen
 					cBurrowingLeftClearDataBitmaps = new CBitmap[BurrowingLeftClearData.Length];
 					if (BurrowingLeftClearDataBitmapsCache != null)
 					{
-						if (useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+						if (detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 						{
 							for (int i = 0; i < BurrowingLeftClearDataBitmapsCache.Length; i++)
 							{
@@ -1014,9 +1014,9 @@ namespace Cavemen
 							}
 
 							// Use the bitmaps to determine the dirt level transparency color
-							if (useGotTransparencyColor)
+							if (detectTransparencyColor)
 							{
-								useGotTransparencyColor = false;
+								detectTransparencyColor = false;
 								transparencyColor = cDirtTransparencyColor = cBurrowingLeftClearDataBitmaps[0].GetPixel(cBurrowingLeftClearDataBitmaps[0].Width / 2, cBurrowingLeftClearDataBitmaps[0].Height / 2);
 								DirtTransparencyColor = cDirtTransparencyColor;
 							}
@@ -1037,7 +1037,7 @@ namespace Cavemen
 					cBurrowingRightClearDataBitmaps = new CBitmap[BurrowingRightClearData.Length];
 					if (BurrowingRightClearDataBitmapsCache != null)
 					{
-						if (useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+						if (detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 						{
 							for (int i = 0; i < BurrowingRightClearDataBitmapsCache.Length; i++)
 							{
@@ -1046,9 +1046,9 @@ namespace Cavemen
 							}
 
 							// Use the bitmaps to determine the dirt level transparency color
-							if (useGotTransparencyColor)
+							if (detectTransparencyColor)
 							{
-								useGotTransparencyColor = false;
+								detectTransparencyColor = false;
 								transparencyColor = cDirtTransparencyColor = cBurrowingRightClearDataBitmaps[0].GetPixel(cBurrowingRightClearDataBitmaps[0].Width / 2, cBurrowingRightClearDataBitmaps[0].Height / 2);
 								DirtTransparencyColor = cDirtTransparencyColor;
 							}
@@ -1070,7 +1070,7 @@ namespace Cavemen
 					cTunnelingLeftClearDataBitmaps = new CBitmap[TunnelingLeftClearData.Length];
 					if (TunnelingLeftClearDataBitmapsCache != null)
 					{
-						if (useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+						if (detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 						{
 							for (int i = 0; i < TunnelingLeftClearDataBitmapsCache.Length; i++)
 							{
@@ -1079,9 +1079,9 @@ namespace Cavemen
 							}
 
 							// Use the bitmaps to determine the dirt level transparency color
-							if (useGotTransparencyColor)
+							if (detectTransparencyColor)
 							{
-								useGotTransparencyColor = false;
+								detectTransparencyColor = false;
 								transparencyColor = cDirtTransparencyColor = cTunnelingLeftClearDataBitmaps[0].GetPixel(cTunnelingLeftClearDataBitmaps[0].Width / 2, cTunnelingLeftClearDataBitmaps[0].Height / 2);
 								DirtTransparencyColor = cDirtTransparencyColor;
 							}
@@ -1102,7 +1102,7 @@ namespace Cavemen
 					cTunnelingRightClearDataBitmaps = new CBitmap[TunnelingRightClearData.Length];
 					if (TunnelingRightClearDataBitmapsCache != null)
 					{
-						if (useGotTransparencyColor || (transparencyColor == cDirtTransparencyColor))
+						if (detectTransparencyColor || (transparencyColor == cDirtTransparencyColor))
 						{
 							for (int i = 0; i < TunnelingRightClearDataBitmapsCache.Length; i++)
 							{
@@ -1111,9 +1111,9 @@ namespace Cavemen
 							}
 
 							// Use the bitmaps to determine the dirt level transparency color
-							if (useGotTransparencyColor)
+							if (detectTransparencyColor)
 							{
-								useGotTransparencyColor = false;
+								detectTransparencyColor = false;
 								transparencyColor = cDirtTransparencyColor = cTunnelingRightClearDataBitmaps[0].GetPixel(cTunnelingRightClearDataBitmaps[0].Width / 2, cTunnelingRightClearDataBitmaps[0].Height / 2);
 								DirtTransparencyColor = cDirtTransparencyColor;
 							}
