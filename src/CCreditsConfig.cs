@@ -30,8 +30,7 @@ namespace Cavemen
 
 		public override CMenu CreateMenu()
 		{
-			CCredits credits = new CCredits(this);
-			return credits;
+			return new CCredits(this);
 		} // CreateMenu
 
 		internal override void CacheResources(CResourceManager resourceManager)

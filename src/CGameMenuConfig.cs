@@ -31,8 +31,7 @@ namespace Cavemen
 
 		public override CMenu CreateMenu()
 		{
-			CGameMenu gameMenu = new CGameMenu(this);
-			return gameMenu;
+			return new CGameMenu(this);
 		} // CreateMenu
 
 		internal override void CacheResources(CResourceManager resourceManager)

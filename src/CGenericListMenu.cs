@@ -126,13 +126,13 @@ namespace Cavemen
 			// recently scrolled-off entries can still be reused.
 			imageCache = new CTextButtonImageCache(NUM_LIST_ITEMS + 9);
 
-			Point x = (Point)menuConfig.ListButtonPosition;
+			Point buttonPosition = (Point)menuConfig.ListButtonPosition;
 
 			int itemHeight = menuConfig.cListButton.Height;
 			for (int a = 0; a < NUM_LIST_ITEMS; a++)
 			{
 				listButtons[a] = new CTextButton(menuConfig.cListButton);
-				listButtons[a].Position = x;
+				listButtons[a].Position = buttonPosition;
 				listButtons[a].Action += new CButtonMenuItem.ActionHandler(OnListButtonPressed);
 				listButtons[a].StateChange += new CButtonMenuItem.StateChangeHandler(OnListButtonStateChanged);
 
@@ -140,7 +140,7 @@ namespace Cavemen
 
 				// Each row sits one button height plus SEPARATOR_SIZE below the previous one. For
 				// example, with a 20 pixel button the rows start at Y, Y+23, Y+46 and so on.
-				x.Y += itemHeight + SEPARATOR_SIZE;
+				buttonPosition.Y += itemHeight + SEPARATOR_SIZE;
 
 				listButtons[a].ImageCache = imageCache;
 			}
@@ -225,11 +225,11 @@ namespace Cavemen
 		{
 			if (menuItem.CurrentState == CButtonMenuItem.State.Highlighted)
 			{
-				Point x = menuConfig.cSelectedToken.Position;
+				Point tokenPosition = menuConfig.cSelectedToken.Position;
 				// The marker is centred vertically on the highlighted row. For example, a row at
 				// Y=100 with height 20 and a 10 pixel marker puts the marker at Y=105.
-				x.Y = menuItem.Position.Y + menuItem.Size.Height / 2 - menuConfig.cSelectedToken.Size.Height / 2;
-				menuConfig.cSelectedToken.Position = x;
+				tokenPosition.Y = menuItem.Position.Y + menuItem.Size.Height / 2 - menuConfig.cSelectedToken.Size.Height / 2;
+				menuConfig.cSelectedToken.Position = tokenPosition;
 				menuConfig.cSelectedToken.Visible = true;
 			}
 		}
@@ -390,18 +390,18 @@ namespace Cavemen
 
 		private static void SetButtonText(CTextButton button, string text, int maxWidth)
 		{
-			SizeF x = CGame.Instance.RenderSystem.MeasureString(text, (button.MenuItemConfigRef as CTextButtonConfig).cFont);
+			SizeF textSize = CGame.Instance.RenderSystem.MeasureString(text, (button.MenuItemConfigRef as CTextButtonConfig).cFont);
 
 			// An empty string returns early, which also avoids dividing by zero when computing the
 			// average character width.
-			if (x.Width <= maxWidth || text.Length == 0)
+			if (textSize.Width <= maxWidth || text.Length == 0)
 			{
 				button.Text = text;
 				return;
 			}
 
 			// Character width
-			float charWidth = x.Width / text.Length;
+			float charWidth = textSize.Width / text.Length;
 			
 			// Number of characters we can fit in
 			int realTextLength = (int)(maxWidth / charWidth);

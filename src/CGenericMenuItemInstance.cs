@@ -17,8 +17,7 @@ namespace Cavemen
 
 		internal void CacheResources(CResourceManager resourceManager)
 		{
-			CMenuItemConfig	mic = resourceManager.GetMenuItemConfig(this.MenuItemConfig);
-			this.cMenuItem		= mic.CreateMenuItem();
+			this.cMenuItem		= resourceManager.GetMenuItemConfig(this.MenuItemConfig).CreateMenuItem();
 			this.cMenuItem.Position = (System.Drawing.Point)this.Position;
 		}
 

@@ -65,11 +65,11 @@ namespace Cavemen
 			// I know this looks weird but it's so we can use it to measure a basic string
 			menuConfig.cLevelName.Text = "I";
 			// Copy it as we aren't going to modify the Y co-ord
-			Point x = menuConfig.cLevelName.Position;
+			Point wrapPosition = menuConfig.cLevelName.Position;
 			// The wrap label is placed one text line below the name label. That height was
 			// measured with the "I" set just above.
-			x.Y += menuConfig.cLevelName.Size.Height;
-			menuConfig.cLevelNameWrap.Position = x;
+			wrapPosition.Y += menuConfig.cLevelName.Size.Height;
+			menuConfig.cLevelNameWrap.Position = wrapPosition;
 			AddMenuItem(menuConfig.cLevelNameWrap);
 			menuConfig.cLevelNameWrap.Text = "";
 
@@ -178,8 +178,8 @@ namespace Cavemen
 					// Number of characters we can fit in
 					int wrapPoint = Math.Min(text.Length / 2, (int)(maxWidth / charWidth));
 
-					string str1 = "";
-					string str2 = "";
+					string firstLine = "";
+					string secondLine = "";
 
 					int nextSpace = CStringHelper.IndexOfBackward(text, ' ', wrapPoint);
 
@@ -193,13 +193,13 @@ namespace Cavemen
 						// No next space
 						if (wrapPoint > 0)
 						{
-							str1 = text.Substring(0, wrapPoint);
-							str2 = text.Substring(wrapPoint);
+							firstLine = text.Substring(0, wrapPoint);
+							secondLine = text.Substring(wrapPoint);
 						}
 						else
 						{
-							str1 = text;
-							str2 = "";
+							firstLine = text;
+							secondLine = "";
 						}
 					}
 					else
@@ -208,26 +208,26 @@ namespace Cavemen
 						// whole text stays on one line.
 						if (nextSpace > 0)
 						{
-							str1 = text.Substring(0, nextSpace);
+							firstLine = text.Substring(0, nextSpace);
 							if (text.Length > nextSpace + 1)
 							{
 								// The space itself is dropped from both halves.
-								str2 = text.Substring(nextSpace + 1);
+								secondLine = text.Substring(nextSpace + 1);
 							}
 							else
 							{
-								str2 = "";
+								secondLine = "";
 							}
 						}
 						else
 						{
-							str1 = text;
-							str2 = "";
+							firstLine = text;
+							secondLine = "";
 						}
 					}
 
-					label1.Text = str1;
-					label2.Text = str2;
+					label1.Text = firstLine;
+					label2.Text = secondLine;
 				}
 				else
 				{
@@ -282,35 +282,35 @@ namespace Cavemen
 
 		public static void SaveDefault(string filename)
 		{
-			CLevelIntroductionConfig x = new CLevelIntroductionConfig();
+			CLevelIntroductionConfig config = new CLevelIntroductionConfig();
 
-			x.Background = "Background.bmp";
+			config.Background = "Background.bmp";
 
-			x.Play = "Play.xml.txt";
-			x.PlayPosition = new CPoint(0, 0);
+			config.Play = "Play.xml.txt";
+			config.PlayPosition = new CPoint(0, 0);
 
-			x.Back = "Back.xml.txt";
-			x.BackPosition = new CPoint(0, 0);
+			config.Back = "Back.xml.txt";
+			config.BackPosition = new CPoint(0, 0);
 
-			x.TotalCavemenImage = "TotalCavemenImage.bmp";
-			x.TotalCavemenImagePosition = new CPoint(0, 0);
+			config.TotalCavemenImage = "TotalCavemenImage.bmp";
+			config.TotalCavemenImagePosition = new CPoint(0, 0);
 
-			x.MustSurviveImage = "MustSurviveImage.bmp";
-			x.MustSurviveImagePosition = new CPoint(0, 0);
+			config.MustSurviveImage = "MustSurviveImage.bmp";
+			config.MustSurviveImagePosition = new CPoint(0, 0);
 
-			x.TotalCavemen = "TotalCavemen.xml.txt";
-			x.TotalCavemenPosition = new CPoint(0, 0);
+			config.TotalCavemen = "TotalCavemen.xml.txt";
+			config.TotalCavemenPosition = new CPoint(0, 0);
 
-			x.MustSurvive = "MustSurvive.xml.txt";
-			x.MustSurvivePosition = new CPoint(0, 0);
+			config.MustSurvive = "MustSurvive.xml.txt";
+			config.MustSurvivePosition = new CPoint(0, 0);
 
-			x.LevelName = "LevelName.xml.txt";
-			x.LevelNamePosition = new CPoint(0, 0);
+			config.LevelName = "LevelName.xml.txt";
+			config.LevelNamePosition = new CPoint(0, 0);
 
-			x.Area = "Area.xml.txt";
-			x.AreaPosition = new CPoint(0, 0);
+			config.Area = "Area.xml.txt";
+			config.AreaPosition = new CPoint(0, 0);
 
-			SimpleXmlSerializer.Serialize(x, filename);
+			SimpleXmlSerializer.Serialize(config, filename);
 		}
 
 		public override CMenu CreateMenu()
@@ -361,9 +361,9 @@ namespace Cavemen
 
 			if (LevelName != null)
 			{
-				CMenuItemConfig cc = resourceManager.GetMenuItemConfig(LevelName);
-				cLevelName = cc.CreateMenuItem() as CLabelMenuItem;
-				cLevelNameWrap = cc.CreateMenuItem() as CLabelMenuItem;
+				CMenuItemConfig levelNameConfig = resourceManager.GetMenuItemConfig(LevelName);
+				cLevelName = levelNameConfig.CreateMenuItem() as CLabelMenuItem;
+				cLevelNameWrap = levelNameConfig.CreateMenuItem() as CLabelMenuItem;
 			}
 
 			if (Area != null)

@@ -150,9 +150,9 @@ namespace Cavemen {
             }
            
             if (LevelName != null) {
-                CMenuItemConfig cItemConfig = resourceManager.GetMenuItemConfig(LevelName);
-                cLevelName = cItemConfig.CreateMenuItem() as CLabelMenuItem;
-                cLevelNameWrap = cItemConfig.CreateMenuItem() as CLabelMenuItem;
+                CMenuItemConfig itemConfig = resourceManager.GetMenuItemConfig(LevelName);
+                cLevelName = itemConfig.CreateMenuItem() as CLabelMenuItem;
+                cLevelNameWrap = itemConfig.CreateMenuItem() as CLabelMenuItem;
             }
             if (Area != null) {
                 cArea = (CLabelMenuItem)resourceManager.GetMenuItemConfig(Area).CreateMenuItem();

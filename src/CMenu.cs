@@ -767,12 +767,12 @@ namespace Cavemen
 
 				if (highlightedIndex == index)
 				{
-					CButtonMenuItem.SoundMode temp = item.ButtonSounds;
+					CButtonMenuItem.SoundMode previousSounds = item.ButtonSounds;
 					// Sounds are muted so the return to Highlighted makes no highlight sound, then
 					// the previous sound mode is restored.
 					item.ButtonSounds = CButtonMenuItem.SoundMode.None;
 					item.CurrentState = CButtonMenuItem.State.Highlighted;
-					item.ButtonSounds = temp;
+					item.ButtonSounds = previousSounds;
 				}
 				else if (item.CurrentState == CButtonMenuItem.State.Pressed)
 				{

@@ -541,7 +541,7 @@ namespace Cavemen
 		public void PlayMenuMusic()
 		{
 			CGame.Instance.SoundSystem.MusicSounds = this.menuMusic;
-			this.menuMusic.Play((int)0);
+			this.menuMusic.Play(0);
 		}
 
 		private static CMenuSystem instance = null;
@@ -635,19 +635,18 @@ namespace Cavemen
 		{
 			Viewport viewport				= CGame.Instance.RenderSystem.Viewport;
 
-			float	a						= (float)(rect.Left - viewport.Position.X) / (float)viewport.Size.Width;
-			float	b						= (float)(rect.Top - viewport.Position.Y) / (float)viewport.Size.Height;
-			float	c						= (float)rect.Width / (float)viewport.Size.Width;
-			float	d						= (float)rect.Height / (float)viewport.Size.Height;
+			float	left					= (float)(rect.Left - viewport.Position.X) / (float)viewport.Size.Width;
+			float	top						= (float)(rect.Top - viewport.Position.Y) / (float)viewport.Size.Height;
+			float	width					= (float)rect.Width / (float)viewport.Size.Width;
+			float	height					= (float)rect.Height / (float)viewport.Size.Height;
 
 
-			a								= this.menuCamera.X + (a * this.menuCamera.Width);
-			b								= this.menuCamera.Y + (b * this.menuCamera.Height);
-			c								*= this.menuCamera.Width;
-			d								*= this.menuCamera.Height;
+			left							= this.menuCamera.X + (left * this.menuCamera.Width);
+			top								= this.menuCamera.Y + (top * this.menuCamera.Height);
+			width							*= this.menuCamera.Width;
+			height							*= this.menuCamera.Height;
 
-			Rectangle menuRect				 = new Rectangle((int)Math.Round(a), (int)Math.Round(b), (int)Math.Round(c), (int)Math.Round(d));
-			return menuRect;
+			return new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(width), (int)Math.Round(height));
 		}
 
 		/// <summary>
@@ -675,18 +674,17 @@ namespace Cavemen
 		{
 			Viewport viewport				= CGame.Instance.RenderSystem.Viewport;
 
-			float	a						= ((float)(rect.Left - menuCamera.X)) / (float)menuCamera.Width;
-			float	b						= ((float)(rect.Top - menuCamera.Y)) / (float)menuCamera.Height;;
-			float	c						= (float)rect.Width / (float)menuCamera.Width;
-			float	d						= (float)rect.Height / (float)menuCamera.Height;
+			float	left					= ((float)(rect.Left - menuCamera.X)) / (float)menuCamera.Width;
+			float	top						= ((float)(rect.Top - menuCamera.Y)) / (float)menuCamera.Height;
+			float	width					= (float)rect.Width / (float)menuCamera.Width;
+			float	height					= (float)rect.Height / (float)menuCamera.Height;
 
-			a								= viewport.Position.X + (a * viewport.Size.Width);
-			b								= viewport.Position.Y + (b * viewport.Size.Height);
-			c								*= viewport.Size.Width;
-			d								*= viewport.Size.Height;
+			left							= viewport.Position.X + (left * viewport.Size.Width);
+			top								= viewport.Position.Y + (top * viewport.Size.Height);
+			width							*= viewport.Size.Width;
+			height							*= viewport.Size.Height;
 
-			Rectangle worldRect				= Rectangle.FromLTRB((int)Math.Floor(a), (int)Math.Floor(b), (int)Math.Ceiling(a + c), (int)Math.Ceiling(b + d));
-			return worldRect;
+			return Rectangle.FromLTRB((int)Math.Floor(left), (int)Math.Floor(top), (int)Math.Ceiling(left + width), (int)Math.Ceiling(top + height));
 		}
 
 		/// <summary>

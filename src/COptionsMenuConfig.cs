@@ -99,28 +99,28 @@ namespace Cavemen
             }
             if (this.DownArrow != null)
             {
-                CMenuItemConfig config2 = resourceManager.GetMenuItemConfig(this.DownArrow);
-                this.cDownMusic = (CBitmapButton) config2.CreateMenuItem();
+                CMenuItemConfig config = resourceManager.GetMenuItemConfig(this.DownArrow);
+                this.cDownMusic = (CBitmapButton) config.CreateMenuItem();
                 this.cDownMusic.UseAutoTransparency = true;
-                this.cDownSound = (CBitmapButton) config2.CreateMenuItem();
+                this.cDownSound = (CBitmapButton) config.CreateMenuItem();
                 this.cDownSound.UseAutoTransparency = true;
             }
             // The selected radio image is used for the "on" button of both pairs.
             if (this.SelectedRadio != null)
             {
-                CMenuItemConfig config3 = resourceManager.GetMenuItemConfig(this.SelectedRadio);
-                this.cOnMusic = (CBitmapButton) config3.CreateMenuItem();
+                CMenuItemConfig config = resourceManager.GetMenuItemConfig(this.SelectedRadio);
+                this.cOnMusic = (CBitmapButton) config.CreateMenuItem();
                 this.cOnMusic.UseAutoTransparency = true;
-                this.cOnSound = (CBitmapButton) config3.CreateMenuItem();
+                this.cOnSound = (CBitmapButton) config.CreateMenuItem();
                 this.cOnSound.UseAutoTransparency = true;
             }
             // The unselected radio image is used for the "off" button of both pairs.
             if (this.UnSelectedRadio != null)
             {
-                CMenuItemConfig config4 = resourceManager.GetMenuItemConfig(this.UnSelectedRadio);
-                this.cOffMusic = (CBitmapButton) config4.CreateMenuItem();
+                CMenuItemConfig config = resourceManager.GetMenuItemConfig(this.UnSelectedRadio);
+                this.cOffMusic = (CBitmapButton) config.CreateMenuItem();
                 this.cOffMusic.UseAutoTransparency = true;
-                this.cOffSound = (CBitmapButton) config4.CreateMenuItem();
+                this.cOffSound = (CBitmapButton) config.CreateMenuItem();
                 this.cOffSound.UseAutoTransparency = true;
             }
             if (this.VolumeText != null)
@@ -140,12 +140,12 @@ namespace Cavemen
         /// </summary>
         public static void SaveDefault(string filename)
         {
-            COptionsMenuConfig o = new COptionsMenuConfig {
+            COptionsMenuConfig config = new COptionsMenuConfig {
                 Background = "Background.bmp",
                 MainMenu = "MainMenu.xml.txt",
                 MainMenuPosition = new CPoint(0, 0)
             };
-            SimpleXmlSerializer.Serialize(o, filename);
+            SimpleXmlSerializer.Serialize(config, filename);
         }
     }
 }

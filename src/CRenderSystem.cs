@@ -357,10 +357,10 @@ namespace Cavemen
                 return;
 
             // The image is stretched to the client area, ignoring its aspect ratio.
-            Rectangle sourceRectangle = renderTarget.ClientRectangle;
+            Rectangle destRectangle = renderTarget.ClientRectangle;
             // This clears any dirty-region clip left by Update so the whole image shows.
             renderGraphics.ResetClip();
-            renderGraphics.DrawImage(image, sourceRectangle, 0, 0, image.Width, image.Height);
+            renderGraphics.DrawImage(image, destRectangle, 0, 0, image.Width, image.Height);
         }
 
         /// <summary>
@@ -374,13 +374,13 @@ namespace Cavemen
 
             // Offsets go negative when the image is larger than the client area. For example, a
             // client 240 wide and an image 300 wide give x = -30, cropping both edges equally.
-            Rectangle sourceRectangle = new Rectangle((renderTarget.ClientSize.Width - image.Width) / 2,
+            Rectangle destRectangle = new Rectangle((renderTarget.ClientSize.Width - image.Width) / 2,
                 (renderTarget.ClientSize.Height - image.Height) / 2,
                 image.Width,
                 image.Height);
 
             renderGraphics.ResetClip();
-            renderGraphics.DrawImage(image, sourceRectangle, 0, 0, image.Width, image.Height);
+            renderGraphics.DrawImage(image, destRectangle, 0, 0, image.Width, image.Height);
         }
 
         /// <summary>
@@ -422,11 +422,10 @@ namespace Cavemen
             width = width * camera.Size.Width;
             height = height * camera.Size.Height;
 
-            Rectangle retRect = new Rectangle((int) Math.Round(left),
+            return new Rectangle((int) Math.Round(left),
                 (int) Math.Round(top),
                 (int) Math.Round(width),
                 (int) Math.Round(height));
-            return retRect;
         }
 
         /// <summary>
@@ -465,11 +464,10 @@ namespace Cavemen
             width = width * viewport.Size.Width;
             height = height * viewport.Size.Height;
 
-            Rectangle retRect = new Rectangle((int) Math.Round(left),
+            return new Rectangle((int) Math.Round(left),
                 (int) Math.Round(top),
                 (int) Math.Round(width),
                 (int) Math.Round(height));
-            return retRect;
         }
 
         /// <summary>

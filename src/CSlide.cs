@@ -33,12 +33,12 @@ namespace Cavemen
             // Progress step per slide, e.g. 4 slides gives 0.25, and the reported value is the
             // fraction done before slide i. An empty array gives Infinity here, but the loop body
             // never runs.
-            float num = 1f / ((float) slideshow.Length);
+            float progressStep = 1f / ((float) slideshow.Length);
             for (int i = 0; i < slideshow.Length; i++)
             {
                 if (loadingProgress != null)
                 {
-                    loadingProgress.UpdateLoadingProgress(num * i, "Slideshow image " + (i + 1) + " of " + slideshow.Length);
+                    loadingProgress.UpdateLoadingProgress(progressStep * i, "Slideshow image " + (i + 1) + " of " + slideshow.Length);
                 }
                 slideshow[i].CacheResources(resourceManager);
             }

@@ -272,7 +272,7 @@ namespace Cavemen
                 else if (this.currentState == State.Transition)
                 {
                     this.curSlideTime += dt;
-                    Point point = new Point(0, 0);
+                    Point startOffset = new Point(0, 0);
                     // For a slide coming in (going backward), the start is offset by a full
                     // screen, 240 wide or 320 high, on the side it enters from. Sliding out starts
                     // at the origin.
@@ -280,24 +280,24 @@ namespace Cavemen
                     {
                         if (this.transitionDirection == CSlide.SlideTransitionDirection.Left)
                         {
-                            point.X += 240;
+                            startOffset.X += 240;
                         }
                         else if (this.transitionDirection == CSlide.SlideTransitionDirection.Top)
                         {
-                            point.Y += 320;
+                            startOffset.Y += 320;
                         }
                         else if (this.transitionDirection == CSlide.SlideTransitionDirection.Right)
                         {
-                            point.X -= 240;
+                            startOffset.X -= 240;
                         }
                         else if (this.transitionDirection == CSlide.SlideTransitionDirection.Bottom)
                         {
-                            point.Y -= 320;
+                            startOffset.Y -= 320;
                         }
                     }
                     // Progress is curSlideTime / 2, from 0 to 1. Example: 0.5s into a Left
                     // slide-out puts the foreground at x = -60.
-                    if (this.curSlideTime <= 2f)
+                    if (this.curSlideTime <= TRANSITION_TIME)
                     {
                         if (this.transitionMode == CSlide.SlideTransitionMode.OnTop)
                         {
@@ -306,19 +306,19 @@ namespace Cavemen
                             {
                                 // OnTop moves only the foreground; the background stays fixed
                                 // underneath.
-                                this.slideForeground.Position = new Point(((int) ((this.curSlideTime / 2f) * -240f)) + point.X, 0);
+                                this.slideForeground.Position = new Point(((int) ((this.curSlideTime / TRANSITION_TIME) * -240f)) + startOffset.X, 0);
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Top)
                             {
-                                this.slideForeground.Position = new Point(0, ((int) ((this.curSlideTime / 2f) * -320f)) + point.Y);
+                                this.slideForeground.Position = new Point(0, ((int) ((this.curSlideTime / TRANSITION_TIME) * -320f)) + startOffset.Y);
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Right)
                             {
-                                this.slideForeground.Position = new Point(((int) ((this.curSlideTime / 2f) * 240f)) + point.X, 0);
+                                this.slideForeground.Position = new Point(((int) ((this.curSlideTime / TRANSITION_TIME) * 240f)) + startOffset.X, 0);
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Bottom)
                             {
-                                this.slideForeground.Position = new Point(0, ((int) ((this.curSlideTime / 2f) * 320f)) + point.Y);
+                                this.slideForeground.Position = new Point(0, ((int) ((this.curSlideTime / TRANSITION_TIME) * 320f)) + startOffset.Y);
                             }
                         }
                         else if (this.transitionMode == CSlide.SlideTransitionMode.Connected)
@@ -327,34 +327,34 @@ namespace Cavemen
                             {
                                 // Connected moves both images together, keeping them a screen
                                 // apart.
-                                Point point2 = new Point(((int) ((this.curSlideTime / 2f) * -240f)) + point.X, 0);
-                                this.slideForeground.Position = point2;
-                                // Example: Left, backward (point.X = 240) at t = 1s gives a
+                                Point slidePosition = new Point(((int) ((this.curSlideTime / TRANSITION_TIME) * -240f)) + startOffset.X, 0);
+                                this.slideForeground.Position = slidePosition;
+                                // Example: Left, backward (startOffset.X = 240) at t = 1s gives a
                                 // foreground at -120 + 240 = 120 and a background at 120 + 240 -
                                 // 480 = -120.
-                                point2.X = (point2.X + 240) - (2 * point.X);
-                                this.slideBackground.Position = point2;
+                                slidePosition.X = (slidePosition.X + 240) - (2 * startOffset.X);
+                                this.slideBackground.Position = slidePosition;
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Top)
                             {
-                                Point point3 = new Point(0, ((int) ((this.curSlideTime / 2f) * -320f)) + point.Y);
-                                this.slideForeground.Position = point3;
-                                point3.Y = (point3.Y + 320) - (2 * point.Y);
-                                this.slideBackground.Position = point3;
+                                Point slidePosition = new Point(0, ((int) ((this.curSlideTime / TRANSITION_TIME) * -320f)) + startOffset.Y);
+                                this.slideForeground.Position = slidePosition;
+                                slidePosition.Y = (slidePosition.Y + 320) - (2 * startOffset.Y);
+                                this.slideBackground.Position = slidePosition;
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Right)
                             {
-                                Point point4 = new Point(((int) ((this.curSlideTime / 2f) * 240f)) + point.X, 0);
-                                this.slideForeground.Position = point4;
-                                point4.X = (point4.X - 240) - (2 * point.X);
-                                this.slideBackground.Position = point4;
+                                Point slidePosition = new Point(((int) ((this.curSlideTime / TRANSITION_TIME) * 240f)) + startOffset.X, 0);
+                                this.slideForeground.Position = slidePosition;
+                                slidePosition.X = (slidePosition.X - 240) - (2 * startOffset.X);
+                                this.slideBackground.Position = slidePosition;
                             }
                             else if (this.transitionDirection == CSlide.SlideTransitionDirection.Bottom)
                             {
-                                Point point5 = new Point(0, ((int) ((this.curSlideTime / 2f) * 320f)) + point.Y);
-                                this.slideForeground.Position = point5;
-                                point5.Y = (point5.Y - 320) - (2 * point.Y);
-                                this.slideBackground.Position = point5;
+                                Point slidePosition = new Point(0, ((int) ((this.curSlideTime / TRANSITION_TIME) * 320f)) + startOffset.Y);
+                                this.slideForeground.Position = slidePosition;
+                                slidePosition.Y = (slidePosition.Y - 320) - (2 * startOffset.Y);
+                                this.slideBackground.Position = slidePosition;
                             }
                         }
                     }

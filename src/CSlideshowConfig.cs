@@ -68,7 +68,7 @@ namespace Cavemen
         /// </summary>
         public static void SaveDefault(string filename)
         {
-            CSlideshowConfig o = new CSlideshowConfig {
+            CSlideshowConfig config = new CSlideshowConfig {
                 Back = "Back.xml.txt",
                 BackPosition = new CPoint(0, 0),
                 Skip = "Skip.xml.txt",
@@ -76,7 +76,7 @@ namespace Cavemen
                 Next = "Next.xml.txt",
                 NextPosition = new CPoint(0, 0)
             };
-            SimpleXmlSerializer.Serialize(o, filename);
+            SimpleXmlSerializer.Serialize(config, filename);
         }
     }
 }

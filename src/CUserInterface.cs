@@ -504,7 +504,7 @@ namespace Cavemen
           if ( selectedCaveman.AssignAbility( ability ) )
           {
             // Play clik sound.
-            CGame.Instance.SoundSystem.MenuSounds.Play( 4, true );
+            CGame.Instance.SoundSystem.MenuSounds.Play( (int)PredefinedMenuSounds.Sounds.ApplyAbility, true );
             
             // Dec ability count in ui.
             userInterfaceMenu.DecAbilityCount( ability );

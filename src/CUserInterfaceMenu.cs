@@ -89,8 +89,7 @@ namespace Cavemen
 			get
 			{
 				// midpoint of cursor is used for pos
-				Point cursorPos = new Point( cursor.Position.X+cursor.Size.Width/2, cursor.Position.Y+cursor.Size.Height/2 );
-				return cursorPos;
+				return new Point( cursor.Position.X+cursor.Size.Width/2, cursor.Position.Y+cursor.Size.Height/2 );
 			}
 			set
 			{
@@ -100,7 +99,7 @@ namespace Cavemen
 				// do this adjust to cursorPos, because cameraRect.Bottom=TopLeftMenuPos.Y
 				// (and camera rectangle has exclusive bottom and right edges)
 				if( cursorPos.Y>=userInterfaceMenuConfig.TopLeftMenuPos.Y)
-					cursorPos.Y = (int)userInterfaceMenuConfig.TopLeftMenuPos.Y-1;
+					cursorPos.Y = userInterfaceMenuConfig.TopLeftMenuPos.Y-1;
 
 				// clip to camera bounds
 				if( cursorPos.X<cameraRect.X )
@@ -137,8 +136,8 @@ namespace Cavemen
 		public delegate void VetoCursorHighlightHandler( ArrayList cavemen, ref bool highlight );
 		public event VetoCursorHighlightHandler VetoCursorHighlight = null;
 
-		// dummy array to save allocation cost on highlight test
-		private static ArrayList dummy = new ArrayList();
+		// reused array to save allocation cost on highlight test
+		private static ArrayList cavemenAtCursor = new ArrayList();
 
 		// selected ability
 		public Caveman.Ability SelectedAbility
@@ -332,16 +331,16 @@ namespace Cavemen
 			// place in ability buttons
 			for( int i=0; i<12; i++ )
 			{
-				CLabelMenuItem ability = abilityCountLabels[i];
+				CLabelMenuItem countLabel = abilityCountLabels[i];
 				CButtonMenuItem button = abilities[i];
 
 				// add and move to front
-				AddMenuItem( ability );
+				AddMenuItem( countLabel );
 				// Labels are brought to the front so they draw over their buttons.
-				MoveToFront( ability );
+				MoveToFront( countLabel );
 
 				// right-align in bottom-right of button
-				ability.Position = new Point( button.Position.X+button.Size.Width-ability.Size.Width-2, button.Position.Y+button.Size.Height-ability.Size.Height-2 );
+				countLabel.Position = new Point( button.Position.X+button.Size.Width-countLabel.Size.Width-2, button.Position.Y+button.Size.Height-countLabel.Size.Height-2 );
 			}
 
 			// messages
@@ -410,7 +409,7 @@ namespace Cavemen
 			// Only the low four bits of the ability value index the count arrays, so indices range
 			// 0..15; Exploder and every other ability must map below the array length built from
 			// the enum's field count.
-			return abilityCount[(int)ability&0xF];
+			return abilityCount[(int)ability&(int)Caveman.Ability.IndexMask];
 		}
 
 		//------------------------------------------------------------------------
@@ -424,10 +423,10 @@ namespace Cavemen
 
 			// The same mask as the getter is used here, so a getter and setter pair always address
 			// the same slot for a given ability.
-			abilityCount[(int)ability&0xF] = available;
+			abilityCount[(int)ability&(int)Caveman.Ability.IndexMask] = available;
 
-			CLabelMenuItem abilityLabel = abilityLabels[(int)ability&0xF];
-			CButtonMenuItem abilityButton = abilityButtons[(int)ability&0xF];
+			CLabelMenuItem abilityLabel = abilityLabels[(int)ability&(int)Caveman.Ability.IndexMask];
+			CButtonMenuItem abilityButton = abilityButtons[(int)ability&(int)Caveman.Ability.IndexMask];
 			
 			abilityLabel.Text = available.ToString();
 			// The vertical offset is a fixed 19 pixels from the button top here, while Init places
@@ -502,7 +501,7 @@ namespace Cavemen
 			{
 				// Buttons are scanned in enum index order, not in on-screen order, so the first
 				// highlighted ability is the lowest enum value with stock.
-				if( (int)abilityCount[i]>0 )
+				if( abilityCount[i]>0 )
 				{
 					found = true;
 					abilityButtons[i].SetState( CButtonMenuItem.State.Highlighted );
@@ -561,9 +560,9 @@ namespace Cavemen
 			
 			// vertical
 			if( ((int)corner&(int)Corner.VMiddle)>0 )
-				y+=((int)userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height)/2;
+				y+=(userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height)/2;
 			else if( ((int)corner&(int)Corner.VBottom)>0 )
-				y+=(int)userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height;
+				y+=userInterfaceMenuConfig.TopLeftMenuPos.Y-cameraRectangle.Y-messageLabel.Size.Height;
 
 			messageLabel.Position = new Point( x, y );
 
@@ -969,16 +968,16 @@ namespace Cavemen
 			worldPos = CGame.Instance.RenderSystem.ScreenToWorld( worldPos );
 
 			// get any cavemen in world range
-			CGame.Instance.World.GetCavemen( worldPos, dummy, true );
+			CGame.Instance.World.GetCavemen( worldPos, cavemenAtCursor, true );
 
 			// default if no vetoing required
 			bool cursorHighlight = true;
 
-			if( dummy!=null && dummy.Count>0 )
+			if( cavemenAtCursor!=null && cavemenAtCursor.Count>0 )
 			{
 				// cavemen there, might be vetoed
 				if( VetoCursorHighlight!=null )
-					VetoCursorHighlight( dummy, ref cursorHighlight );
+					VetoCursorHighlight( cavemenAtCursor, ref cursorHighlight );
 			}
 			else
 			{
@@ -986,8 +985,8 @@ namespace Cavemen
 				cursorHighlight = false;
 			}
 
-			// clear dummy
-			dummy.Clear();
+			// clear the reused array
+			cavemenAtCursor.Clear();
 
 			// set highlight
 			SetCursorHighlighted( cursorHighlight );

@@ -17,11 +17,11 @@ namespace Cavemen
 
         public static void SaveDefault(string filename)
         {
-            CaveConfig _init = new CaveConfig();
-            _init.IdleImage = "Idle.bmp";
-            _init.IdleAnimation = "IdleAnim.xml.txt";
+            CaveConfig caveConfig = new CaveConfig();
+            caveConfig.IdleImage = "Idle.bmp";
+            caveConfig.IdleAnimation = "IdleAnim.xml.txt";
 
-            Engine.SimpleXmlSerializer.Serialize(_init, filename);
+            Engine.SimpleXmlSerializer.Serialize(caveConfig, filename);
         }
 
         /// <summary>
