@@ -924,13 +924,13 @@ namespace Cavemen
 			}
 
 			// Determine what files are out there.
-			String pattern = Kernel.GetFullPath(
+			String campaignDirectory = Kernel.GetFullPath(
 				CUSTOM_CAMPAIGN_DIRECTORY);
 			String[] foundFiles = null;
 			
-			if (Directory.Exists(pattern))
+			if (Directory.Exists(campaignDirectory))
 			{	// We should look in the directory for files.
-				foundFiles = Directory.GetFiles(pattern);
+				foundFiles = Directory.GetFiles(campaignDirectory);
 			}
 			else
 			{	// We do not have such a path.
@@ -938,7 +938,7 @@ namespace Cavemen
 			}
 
 			ArrayList campaignFilenames = new ArrayList();
-			ArrayList players = new ArrayList();
+			ArrayList names = new ArrayList();
 
 			// Setup the resource paths for the campaign we will load.
 			String oldPakFile = resourceManager.DataArchiveFile;
@@ -974,7 +974,7 @@ namespace Cavemen
 						resourceManager.GetCampaignConfigUnmanaged(
 						"Campaign.xml");
 
-					players.Add(campaign.CampaignName);
+					names.Add(campaign.CampaignName);
 				}
 			}
 
@@ -988,7 +988,7 @@ namespace Cavemen
 				filenames = cacheCustomCampaignFilenames =
 					(String[])campaignFilenames.ToArray(typeof(String));
 				campaignNames = cacheCustomCampaignNames =
-					(String[])players.ToArray(typeof(String));
+					(String[])names.ToArray(typeof(String));
 			}
 			else
 			{	// No campaigns.
@@ -1035,20 +1035,20 @@ namespace Cavemen
 			}
 
 			// Determine what files are out there.
-			String pattern = Kernel.GetFullPath(
+			String levelDirectory = Kernel.GetFullPath(
 				CUSTOM_LEVEL_DIRECTORY);
 			String[] foundFiles = null;
 			
-			if (Directory.Exists(pattern))
+			if (Directory.Exists(levelDirectory))
 			{	// We should look in the directory for files.
-				foundFiles = Directory.GetFiles(pattern);
+				foundFiles = Directory.GetFiles(levelDirectory);
 			}
 			else
 			{	// We do not have such a path.
 				foundFiles = new String[0];
 			}
 
-			ArrayList fileNames = new ArrayList();
+			ArrayList levelFilenames = new ArrayList();
 			ArrayList names = new ArrayList();
 
 			// Setup the resource paths for the level we will load.
@@ -1074,7 +1074,7 @@ namespace Cavemen
 
 				if (compatible)
 				{	// Add the file path.
-					fileNames.Add(foundFiles[i]);
+					levelFilenames.Add(foundFiles[i]);
 
 					// Add the name.
 					CLevelConfig levelPreview =
@@ -1089,10 +1089,10 @@ namespace Cavemen
 			resourceManager.DataArchiveFile = oldPakFile;
 
 			// Cache default answers for this.
-			if (fileNames.Count > 0)
+			if (levelFilenames.Count > 0)
 			{
 				filenames = cacheCustomLevelFilenames =
-					(String[])fileNames.ToArray(typeof(String));
+					(String[])levelFilenames.ToArray(typeof(String));
 				levelNames = cacheCustomLevelNames =
 					(String[])names.ToArray(typeof(String));
 			}

@@ -596,9 +596,9 @@ namespace Cavemen
 		string currentDirectory = this.DataDirectory;
 			
 		Stream s = GetFileStream(filename, false);
-		CBitmap defineBitmap = new CBitmap(s);
-		clone = CloneBitmap(defineBitmap);
-		defineBitmap.Dispose();
+		CBitmap loadedBitmap = new CBitmap(s);
+		clone = CloneBitmap(loadedBitmap);
+		loadedBitmap.Dispose();
 		s.Close();
 			
 		this.DataArchiveFile = currentArchiveFile;
@@ -1357,20 +1357,20 @@ namespace Cavemen
 
 			// Each field runs up to the next comma, and Height takes the rest of the string. A
 			// missing comma or a field that is not a number throws.
-			int tokenFound2 = filename.IndexOf(',', tokenFound + 1);
-		paletteEntryExtents.X = int.Parse(filename.Substring(tokenFound + 1, tokenFound2 - tokenFound - 1), 
+			int nextComma = filename.IndexOf(',', tokenFound + 1);
+		paletteEntryExtents.X = int.Parse(filename.Substring(tokenFound + 1, nextComma - tokenFound - 1), 
 		CGame.CavemenNumberFormat);
-			tokenFound = tokenFound2;
+			tokenFound = nextComma;
 
-			tokenFound2 = filename.IndexOf(',', tokenFound + 1);
-			paletteEntryExtents.Y = int.Parse(filename.Substring(tokenFound + 1, tokenFound2 - tokenFound - 1),
+			nextComma = filename.IndexOf(',', tokenFound + 1);
+			paletteEntryExtents.Y = int.Parse(filename.Substring(tokenFound + 1, nextComma - tokenFound - 1),
 		CGame.CavemenNumberFormat);
-			tokenFound = tokenFound2;
+			tokenFound = nextComma;
 
-			tokenFound2 = filename.IndexOf(',', tokenFound + 1);
-			paletteEntryExtents.Width = int.Parse(filename.Substring(tokenFound + 1, tokenFound2 - tokenFound - 1),
+			nextComma = filename.IndexOf(',', tokenFound + 1);
+			paletteEntryExtents.Width = int.Parse(filename.Substring(tokenFound + 1, nextComma - tokenFound - 1),
 		CGame.CavemenNumberFormat);
-			paletteEntryExtents.Height = int.Parse(filename.Substring(tokenFound2 + 1),
+			paletteEntryExtents.Height = int.Parse(filename.Substring(nextComma + 1),
 		CGame.CavemenNumberFormat);
 
 			return true;

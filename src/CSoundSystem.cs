@@ -134,15 +134,15 @@ namespace Cavemen
                 // A sound still marked as playing is freed here once the speaker reports its
                 // channel idle, so slots must be polled (Update, PlaySound) before they can be
                 // reused.
-                bool result = speaker.channel(nativeChannel).playing();
+                bool isPlaying = speaker.channel(nativeChannel).playing();
 
-                if (result == false)
+                if (isPlaying == false)
                 {
                     soundInstance = null;
                     nativeChannel = -1000;
                 }
 
-                return result == false;
+                return isPlaying == false;
             }
 
             public void SetVolume(ushort volume)

@@ -152,8 +152,7 @@ namespace Cavemen
             dm.Size = (short)Marshal.SizeOf(dm);
             dm.Fields = DM_DISPLAYQUERYORIENTATION;
 
-            // Flag value 2 is passed directly instead of a named constant.
-            int res = ChangeDisplaySettingsEx(null, ref dm, IntPtr.Zero, 2, IntPtr.Zero);
+            int res = ChangeDisplaySettingsEx(null, ref dm, IntPtr.Zero, CDS_TEST, IntPtr.Zero);
             if (res == 0)
             {
 
