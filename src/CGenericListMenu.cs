@@ -454,32 +454,32 @@ namespace Cavemen
 
 		public static void SaveDefault(string filename)
 		{
-			CGenericListMenuConfig x = new CGenericListMenuConfig();
+			CGenericListMenuConfig config = new CGenericListMenuConfig();
 
-			x.Background = "Background.bmp";
+			config.Background = "Background.bmp";
 
-			x.UpArrow = "UpArrow.xml.txt";
-			x.UpArrowPosition = new CPoint(0, 0);
+			config.UpArrow = "UpArrow.xml.txt";
+			config.UpArrowPosition = new CPoint(0, 0);
 
-			x.ListButton = "ListButton.xml.txt";
-			x.ListButtonPosition = new CPoint(0, 0);
+			config.ListButton = "ListButton.xml.txt";
+			config.ListButtonPosition = new CPoint(0, 0);
 
-			x.DownArrow = "DownArrow.xml.txt";
-			x.DownArrowPosition = new CPoint(0, 0);
+			config.DownArrow = "DownArrow.xml.txt";
+			config.DownArrowPosition = new CPoint(0, 0);
 
-			x.SelectedToken = "SelectedToken.bmp";
-			x.SelectedTokenPosition = new CPoint(0, 0);
+			config.SelectedToken = "SelectedToken.bmp";
+			config.SelectedTokenPosition = new CPoint(0, 0);
 
-			x.Back = "Back.xml.txt";
-			x.BackPosition = new CPoint(0, 0);
+			config.Back = "Back.xml.txt";
+			config.BackPosition = new CPoint(0, 0);
 
-			x.Backboard = "Backboard.bmp";
-			x.BackboardPosition = new CPoint(0, 0);
+			config.Backboard = "Backboard.bmp";
+			config.BackboardPosition = new CPoint(0, 0);
 
-			x.TitleImage = "TitleImage.bmp";
-			x.TitleImagePosition = new CPoint(0, 0);
+			config.TitleImage = "TitleImage.bmp";
+			config.TitleImagePosition = new CPoint(0, 0);
 
-			SimpleXmlSerializer.Serialize(x, filename);
+			SimpleXmlSerializer.Serialize(config, filename);
 		}
 
 		public override CMenu CreateMenu()

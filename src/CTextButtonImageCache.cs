@@ -30,12 +30,12 @@ namespace Cavemen
 			/// <summary>
 			/// Stores the four state images under the text they show.
 			/// </summary>
-			public Cache(string text, CBitmap imgDefault, CBitmap imgDisabled, CBitmap imgHightlighted, CBitmap imgPressed)
+			public Cache(string text, CBitmap imgDefault, CBitmap imgDisabled, CBitmap imgHighlighted, CBitmap imgPressed)
 			{
 				Text			= text;
 				DefaultImage	= imgDefault;
 				DisabledImage	= imgDisabled;
-				HighlightedImage= imgHightlighted;
+				HighlightedImage= imgHighlighted;
 				PressedImage	= imgPressed;
 			}
 

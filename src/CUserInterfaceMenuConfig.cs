@@ -105,38 +105,38 @@ namespace Cavemen
         /// </summary>
         public static void SaveDefault(string filename)
         {
-            CUserInterfaceMenuConfig _init = new CUserInterfaceMenuConfig();
+            CUserInterfaceMenuConfig config = new CUserInterfaceMenuConfig();
 
-            _init.Background = "Background.bmp";
+            config.Background = "Background.bmp";
 
-            _init.CursorDefaultImage = "CursorDefault.bmp";
-            _init.CursorHighlightedImage = "CursorHighlighted.bmp";
+            config.CursorDefaultImage = "CursorDefault.bmp";
+            config.CursorHighlightedImage = "CursorHighlighted.bmp";
 
-            _init.MenuButton = "MenuButton.xml.txt";
-            _init.PauseButton = "PauseButton.xml.txt";
-            _init.PlayButton = "PlayButton.xml.txt";
-            _init.FastForwardButton = "FastForwardButton.xml.txt";
-            _init.NormalSpeedButton = "NormalSpeedButton.xml.txt";
+            config.MenuButton = "MenuButton.xml.txt";
+            config.PauseButton = "PauseButton.xml.txt";
+            config.PlayButton = "PlayButton.xml.txt";
+            config.FastForwardButton = "FastForwardButton.xml.txt";
+            config.NormalSpeedButton = "NormalSpeedButton.xml.txt";
 
-            _init.ScrollLeftButton = "ScrollLeftButton.xml.txt";
-            _init.ScrollRightButton = "ScrollRightButton.xml.txt";
+            config.ScrollLeftButton = "ScrollLeftButton.xml.txt";
+            config.ScrollRightButton = "ScrollRightButton.xml.txt";
 
-            _init.AbilityButtonBlocker = "AbilityButtonBlocker.xml.txt";
-            _init.AbilityButtonTunneler = "AbilityButtonTunneler.xml.txt";
-            _init.AbilityButtonDigger = "AbilityButtonDigger.xml.txt";
-            _init.AbilityButtonBurrower = "AbilityButtonBurrower.xml.txt";
-            _init.AbilityButtonParachuter = "AbilityButtonParachuter.xml.txt";
-            _init.AbilityButtonGlider = "AbilityButtonGlider.xml.txt";
-            _init.AbilityButtonClimber = "AbilityButtonClimber.xml.txt";
-            _init.AbilityButtonThrower = "AbilityButtonThrower.xml.txt";
-            _init.AbilityButtonLongJumper = "AbilityButtonLongJumper.xml.txt";
-            _init.AbilityButtonSlingShotter = "AbilityButtonSlingShotter.xml.txt";
-            _init.AbilityButtonPusher = "AbilityButtonPusher.xml.txt";
-            _init.AbilityButtonExploder = "AbilityButtonExploder.xml.txt";
+            config.AbilityButtonBlocker = "AbilityButtonBlocker.xml.txt";
+            config.AbilityButtonTunneler = "AbilityButtonTunneler.xml.txt";
+            config.AbilityButtonDigger = "AbilityButtonDigger.xml.txt";
+            config.AbilityButtonBurrower = "AbilityButtonBurrower.xml.txt";
+            config.AbilityButtonParachuter = "AbilityButtonParachuter.xml.txt";
+            config.AbilityButtonGlider = "AbilityButtonGlider.xml.txt";
+            config.AbilityButtonClimber = "AbilityButtonClimber.xml.txt";
+            config.AbilityButtonThrower = "AbilityButtonThrower.xml.txt";
+            config.AbilityButtonLongJumper = "AbilityButtonLongJumper.xml.txt";
+            config.AbilityButtonSlingShotter = "AbilityButtonSlingShotter.xml.txt";
+            config.AbilityButtonPusher = "AbilityButtonPusher.xml.txt";
+            config.AbilityButtonExploder = "AbilityButtonExploder.xml.txt";
 
             // Every field is saved, including the null ones and the internal cache fields that are
             // still null.
-            Engine.SimpleXmlSerializer.Serialize(_init, filename);
+            Engine.SimpleXmlSerializer.Serialize(config, filename);
         }
 
         public override CMenu CreateMenu()
